@@ -1,0 +1,23 @@
+using System.Collections.Generic;
+using LabBench.Core.Tests.Meta.Survey.Questions;
+
+namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
+{
+	public class LikertViewModel: QuestionViewModel
+    {
+		public IList<LikertQuestion.LikertChoice> Choices => GetQuestion<LikertQuestion>().Choices;
+
+		/// <summary>
+		/// The index is passed on as given; this view model never compares it against Choices.
+		/// </summary>
+		public void SetAnswer(int answer)
+        {
+            var q = GetQuestion<LikertQuestion>();
+            q?.SetAnswer(answer);
+        }
+
+		public LikertViewModel(SurveyViewModel current, LikertQuestion question) : base(current, question)
+        {
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using LabBench.Interface.Stimulation;
+using System.Xml.Serialization;
+using static LabBench.Core.XmlTools.XmlTools;
+
+namespace LabBench.Core.Stimulation
+{
+    /// <summary>
+    /// Error to occur when creating sine stimulus.
+    /// </summary>
+    public enum SineError
+    {
+        /// <summary>
+        /// Starts at 1, so zero is not a sine error; NoFrequency ends up as 4.
+        /// </summary>
+        NoIntensity = 1,
+        NoDuration,
+        NoDelay,
+        NoFrequency
+    }
+}
