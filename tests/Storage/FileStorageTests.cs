@@ -1,0 +1,54 @@
+using System.Collections.Generic;
+using LabBench.Storage;
+using LabBench.Storage.FileSystem;
+using LabBench.Storage.Licensing;
+using Xunit;
+
+namespace LabBench.Tests.Storage
+{
+    public class FileStorageTests
+    {
+        [Fact]
+        public void AUserWithAPasswordIsStoredAndChecked()
+        {
+            TestStorage.Use();
+            var user = StorageDB.Users.Add("alice-" + System.Guid.NewGuid().ToString("N"));
+            user.SetPassword("secret");
+
+            var stored = StorageDB.Users.GetUser(user.Name);
+            Assert.True(stored.PasswordProtected);
+            Assert.True(stored.CheckPassword("secret"));
+            Assert.False(stored.CheckPassword("guess"));
+        }
+
+        [Fact]
+        public void AnExperimentWithASessionRoundTrips()
+        {
+            TestStorage.Use();
+            var id = "exp" + System.Guid.NewGuid().ToString("N");
+            var record = StorageDB.Experiments.Add(id, "An experiment", "<experiment/>", "<protocol/>",
+                new Dictionary<string, string>() { { "image", "data" } });
+
+            var sessions = StorageDB.GetSessionStorage(record);
+            var session = sessions.Add("subject-1", "<session/>");
+            sessions.Update(session, true, "<session done='true'/>");
+
+            var stored = StorageDB.Experiments.GetRecord(id);
+            Assert.Equal("<protocol/>", StorageDB.Experiments.GetProtocol(stored));
+            Assert.Equal("data", StorageDB.Experiments.GetAsset(stored, "image"));
+            var storedSession = StorageDB.GetSessionStorage(stored).GetRecord("subject-1");
+            Assert.True(storedSession.Completed);
+            Assert.Equal("<session done='true'/>", StorageDB.GetSessionStorage(stored).GetSession(storedSession));
+        }
+
+        [Fact]
+        public void AnUnsignedLicenseIsNotInstalled()
+        {
+            var provider = new LicenseProvider(TestFolder.Create(), "file:///nowhere/", KeyStore.PublicKey);
+            provider.Initialize();
+
+            Assert.False(provider.Install(new License("DAQmx-1234")));
+            Assert.False(provider.TryRetrieve("DAQmx-1234", out _));
+        }
+    }
+}
