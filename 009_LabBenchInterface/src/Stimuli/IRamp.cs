@@ -1,0 +1,9 @@
+namespace LabBench.Interface.Stimuli
+{
+    /// <summary>
+    /// A linear ramp.
+    /// </summary>
+    public interface IRamp : IStimulus
+    {
+    }
+}

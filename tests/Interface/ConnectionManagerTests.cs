@@ -1,0 +1,36 @@
+using System.Collections.Generic;
+using LabBench.Interface;
+using Xunit;
+
+namespace LabBench.Tests.Interface
+{
+    public class ConnectionManagerTests
+    {
+        private class Factory : IConnectionFactory
+        {
+            public List<IConnection> GetPossibleConnections() => new List<IConnection>();
+
+            public IConnection Parse(string connection) => null;
+        }
+
+        [Fact]
+        public void ARegisteredFactoryIsFoundAndListed()
+        {
+            var factory = new Factory();
+            ConnectionManager.Register(InstrumentType.DAQmx, factory);
+
+            Assert.Same(factory, ConnectionManager.GetFactory(InstrumentType.DAQmx));
+            Assert.Contains(InstrumentType.DAQmx, ConnectionManager.GetInstruments());
+        }
+
+        [Fact]
+        public void AnUnregisteredTypeHasNoFactory()
+        {
+            // No driver registers a value outside the enum.
+            var unregistered = (InstrumentType)99;
+
+            Assert.Null(ConnectionManager.GetFactory(unregistered));
+            Assert.DoesNotContain(unregistered, ConnectionManager.GetInstruments());
+        }
+    }
+}
