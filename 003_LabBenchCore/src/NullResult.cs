@@ -1,5 +1,4 @@
 using LabBench.Export;
-using LabBench.Interface.Measurement;
 namespace LabBench.Core {
     /// <summary>
     /// Placeholder for a result that does not exist; ResultExists treats it as absent.

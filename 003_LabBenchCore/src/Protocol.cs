@@ -6,7 +6,6 @@ using LabBench.Instruments;
 using LabBench.Interface.Validation;
 using LabBench.Storage;
 using LabBench.Export;
-using LabBench.XML;
 using LabBench.Core.Tests.Meta.Survey;
 using LabBench.Core.Tests.Algometry.StimulusResponse;
 using LabBench.Core.Tests.Algometry.ConditionedPain;
@@ -20,7 +19,6 @@ using LabBench.Core.Tests.Algometry.ConditionedPainRating;
 using LabBench.Core.Tests.Algometry.StaticTemporalSummation;
 using LabBench.Core.Tests.Algometry.StaticTemporalSummationRating;
 using LabBench.Core.Tests.Algometry.ArbitraryTemporalSummation;
-using LabBench.Core.Tests.TemporalSummationRating;
 
 namespace LabBench.Core
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Xml.Serialization;
 using LabBench.Instruments;
 using LabBench.Interface;
-using LabBench.XML;
 
 using LabBench.Export;
 

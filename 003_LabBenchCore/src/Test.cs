@@ -5,7 +5,6 @@ using LabBench.Interface;
 using LabBench.Interface.Validation;
 using LabBench.Storage;
 using LabBench.Instruments;
-using LabBench.Core.Messaging;
 using LabBench.Core.Setup;
 using LabBench.Core.XmlTools;
 using LabBench.Core.Scripting;
@@ -138,7 +137,7 @@ namespace LabBench.Core
 			private static Asset RetrieveInstructions(string id)
 			{
 				var am = TestContext.Assets;
-				if (!am.Exists(id))
+				if (am == null || string.IsNullOrEmpty(id) || !am.Exists(id))
 				{
 					Log.Error("Instructions [ " + id + " ] does not exists in the asset manager");
 					return null;

@@ -53,7 +53,7 @@ namespace LabBench.Core {
 
         private TestContext(Dictionary<string, object> results, Definition[] defines, AssetManager assets) {
             _results = results;
-            _defines = defines.ToList();
+            _defines = defines?.ToList() ?? new List<Definition>();
             _assets = assets;
         }
 

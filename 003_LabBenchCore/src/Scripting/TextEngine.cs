@@ -21,9 +21,9 @@ namespace LabBench.Core.Scripting
 			set
 			{
 				_text = value;
-				if (IsDynamic(value))
+				_dynamic = IsDynamic(value);
+				if (_dynamic)
 				{
-					_dynamic = true;
                     // Each dynamic assignment creates a new parameter, which registers with the
                     // test context in its constructor.
                     script = new CalculatedParameter<string>

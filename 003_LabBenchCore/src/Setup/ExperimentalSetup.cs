@@ -281,18 +281,21 @@ namespace LabBench.Core.Setup
 			{
 				validator.Warning(LabBenchErrorGroups.ExperimentSetupError, ExperimentSetupError.NoSetups, "The experimental setup does not contain any device setups");
 				// The setup counts as valid with no devices; only a missing mapping fails it.
+				validator.Leave();
 				return true;
 			}
 
 			if (Assignments == null)
 			{
 				validator.Warning(LabBenchErrorGroups.ExperimentSetupError, ExperimentSetupError.NoAssignments, "The experimental setup does not contain any device mappings");
+				validator.Leave();
 				return false;
 			}
 
 			// Assignments are not checked against devices here; that is done separately by
 			// ValidateDeviceAssignment.
 			cont &= Devices.And(d => d.Validate(validator));
+			validator.Leave();
 			return cont;
 		}
 

@@ -2,7 +2,6 @@ using Microsoft.Scripting.Hosting;
 using System.IO.IsolatedStorage;
 using System.Xml.Serialization;
 using System.Xml.Schema;
-using static LabBench.Core.XmlTools.XmlTools;
 
 namespace LabBench.Core.Stimulation
 {

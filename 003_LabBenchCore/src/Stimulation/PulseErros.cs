@@ -1,6 +1,4 @@
-using LabBench.Interface.Stimulation;
 using System.Xml.Serialization;
-using static LabBench.Core.XmlTools.XmlTools;
 
 namespace LabBench.Core.Stimulation
 {

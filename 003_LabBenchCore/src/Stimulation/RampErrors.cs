@@ -1,6 +1,4 @@
 using System.Xml.Serialization;
-using static LabBench.Core.XmlTools.XmlTools;
-using LabBench.Interface.Stimulation;
 
 namespace LabBench.Core.Stimulation
 {

@@ -1,6 +1,5 @@
 using System.Xml.Schema;
 using System.Xml.Serialization;
-using static LabBench.Core.XmlTools.XmlTools;
 
 namespace LabBench.Core.Stimulation
 {

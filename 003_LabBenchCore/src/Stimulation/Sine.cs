@@ -82,7 +82,7 @@ namespace LabBench.Core.Stimulation
 
 		public override double GetSlope(double time)
 		{
-			return ValidTime(time) ? this.Is * Math.Cos(2 * Frequency * Math.PI * GetTime(time)) : 0d;
+			return ValidTime(time) ? this.Is * 2 * Frequency * Math.PI / 1000d * Math.Cos(2 * Frequency * Math.PI * GetTime(time)) : 0d;
 		}
 		#endregion
 

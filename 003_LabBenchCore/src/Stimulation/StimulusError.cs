@@ -1,8 +1,6 @@
-using LabBench.Interface.Stimulation;
 using Microsoft.Scripting.Utils;
 using System.CodeDom;
 using System.Xml.Serialization;
-using static LabBench.Core.XmlTools.XmlTools;
 
 namespace LabBench.Core.Stimulation
 {

@@ -1,5 +1,4 @@
 using System.Xml.Serialization;
-using static LabBench.Core.XmlTools.XmlTools;
 
 namespace LabBench.Core.XmlTools
 {

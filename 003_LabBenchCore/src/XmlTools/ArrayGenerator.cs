@@ -1,7 +1,6 @@
 using System;
 using System.Xml.Serialization;
 
-using LabBench.Interface.Expressions;
 using LabBench.Interface;
 
 using LabBench.Core.Scripting;

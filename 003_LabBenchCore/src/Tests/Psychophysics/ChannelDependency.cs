@@ -4,9 +4,7 @@ using LabBench.Interface;
 
 using LabBench.Storage;
 using LabBench.Instruments;
-using LabBench.Core.Messaging;
 using LabBench.Core.Setup;
-using LabBench.Core.Validation;
 using LabBench.Export;
 using LabBench.Interface.Validation;
 

@@ -1,6 +1,6 @@
 using LabBench.Core.Data;
-using LabBench.Core.Storage;
 using LabBench.Export;
+using DataVector = LabBench.Export.DataVector;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -36,7 +36,7 @@ namespace LabBench.Core.Tests.Algometry.ConditionedPain
          Conditioned = false,
          CompletedValue = false,
          FailedValue = false,
-         DeltaTime = 0,
+         DeltaTime = 0.05,
          VASPainDetectionThreshold = test.VasPDT,
          MaximalPressure = test.MaximalPressure,
          MaximalTime = test.MaximalTime,

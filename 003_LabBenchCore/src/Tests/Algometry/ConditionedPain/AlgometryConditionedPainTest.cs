@@ -1,9 +1,7 @@
 using LabBench.Core.Data;
 using LabBench.Core.Scripting;
-using LabBench.Core.Session;
 using LabBench.Interface;
 using LabBench.Interface.Algometry;
-using LabBench.Interface.Scripting;
 using LabBench.Interface.Validation;
 using System;
 using System.Collections.Generic;

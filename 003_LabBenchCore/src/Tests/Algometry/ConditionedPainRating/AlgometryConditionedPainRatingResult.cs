@@ -1,6 +1,6 @@
 using LabBench.Core.Data;
-using LabBench.Core.Storage;
 using LabBench.Export;
+using DataVector = LabBench.Export.DataVector;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;

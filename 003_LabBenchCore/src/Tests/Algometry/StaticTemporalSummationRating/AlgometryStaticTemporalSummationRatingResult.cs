@@ -4,7 +4,7 @@ using System.ComponentModel;
 using System.Xml.Serialization;
 
 using LabBench.Export;
-using LabBench.Interface.Data;
+using DataVector = LabBench.Export.DataVector;
 using LabBench.Core.Data;
 
 namespace LabBench.Core.Tests.Algometry.StaticTemporalSummationRating

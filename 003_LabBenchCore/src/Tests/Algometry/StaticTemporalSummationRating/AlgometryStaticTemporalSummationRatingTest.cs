@@ -1,5 +1,4 @@
 using LabBench.Core.Data;
-using LabBench.Core.Storage;
 using LabBench.Export;
 using LabBench.Interface.Validation;
 using System;
@@ -7,7 +6,6 @@ using LabBench.Core.Scripting;
 using System.Collections.Generic;
 using System.Xml.Serialization;
 using LabBench.Interface.Algometry;
-using LabBench.Core.Session;
 using LabBench.Interface;
 
 namespace LabBench.Core.Tests.Algometry.StaticTemporalSummationRating

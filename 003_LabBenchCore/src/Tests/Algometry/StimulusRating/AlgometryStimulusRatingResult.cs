@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Text;
 using LabBench.Core.Data;
 using LabBench.Export;
+using DataVector = LabBench.Export.DataVector;
 using System.Xml.Serialization;
 
 namespace LabBench.Core.Tests.Algometry.StimulusRating

@@ -5,7 +5,6 @@ using System.Xml.Serialization;
 
 using LabBench.Interface;
 using LabBench.Interface.Algometry;
-using LabBench.Interface.Data;
 using LabBench.Interface.Validation;
 
 namespace LabBench.Core.Tests.Algometry.StimulusRating

@@ -1,5 +1,6 @@
 using LabBench.Core.Data;
 using LabBench.Export;
+using DataVector = LabBench.Export.DataVector;
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
@@ -65,15 +66,15 @@ namespace LabBench.Core.Tests.Algometry.StimulusResponse
         {
             if (test == null)
                 throw new ArgumentNullException("test");
-            // A new result starts not conditioned, not completed, not failed and with DeltaTime 0.
-            // The cuff and threshold settings are copied from the test.
+            // A new result starts not conditioned, not completed and not failed, with one sample per
+            // 0.05 s algometer update. The cuff and threshold settings are copied from the test.
             return new AlgometryStimulusResponseResult()
             {
                 ID = test.ID,
                 Conditioned = false,
                 CompletedValue = false,
                 FailedValue = false,
-                DeltaTime = 0,
+                DeltaTime = 0.05,
                 VASPainDetectionThreshold = test.VasPDT,
                 MaximalPressure = test.MaximalPressure,
                 MaximalTime = test.MaximalTime,

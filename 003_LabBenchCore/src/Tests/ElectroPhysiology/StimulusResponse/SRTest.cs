@@ -216,6 +216,7 @@ namespace LabBench.Core.Tests.ElectroPhysiology.StimulusResponse
                 result.AddInstrument("Stimulator", stimulator.Identity);
             if (sampler != null)
                 result.AddInstrument("Sampler", sampler.Identity);
+            StopCriterion.CollectInstruments(result);
         }
 
         private void InitializeDependencies()
@@ -239,7 +240,7 @@ namespace LabBench.Core.Tests.ElectroPhysiology.StimulusResponse
                 throw new ArgumentNullException("setup");
 
             setup.ValidateInstrument<IAnalogGenerator>(StimulatorDescriptor, result);
-            setup.ValidateInstrument<IAnalogGenerator>(SamplerDescriptor, result);
+            setup.ValidateInstrument<ISweepSampler>(SamplerDescriptor, result);
             StopCriterion.ValidateResponseDevices(ID, result, setup);
         }
 
@@ -305,6 +306,7 @@ namespace LabBench.Core.Tests.ElectroPhysiology.StimulusResponse
                     // stimulus is delivered.
                     sampler.ResetSampling();
                     Log.Debug("Sampling Started");
+                    StopCriterion.Initialize();
                     // Initial stimulation
                     Stimulate();
                     return true;

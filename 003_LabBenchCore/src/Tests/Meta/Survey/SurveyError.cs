@@ -1,7 +1,5 @@
 using System;
 using System.Xml.Serialization;
-using static LabBench.Core.Utils.Utils;
-using static LabBench.Core.XmlTools.XmlTools;
 
 namespace LabBench.Core.Tests.Meta.Survey
 {

@@ -1,11 +1,5 @@
-using LabBench.Core.Persistence;
 using LabBench.Core.Stimulation;
-using LabBench.Core.Utils;
 using LabBench.Interface;
-using LabBench.Interface.Engine;
-using LabBench.Interface.Experiment;
-using LabBench.Interface.Outputs;
-using LabBench.Interface.Stimulation;
 
 namespace LabBench.Core.Tests.Psychophysics.ColdPresser
 {

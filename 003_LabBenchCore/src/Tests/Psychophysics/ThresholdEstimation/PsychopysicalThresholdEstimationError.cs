@@ -1,10 +1,5 @@
-using LabBench.Core.Persistence;
 using LabBench.Core.Stimulation;
-using LabBench.Core.Tests.ArbitraryWaveforms;
-using LabBench.Core.Tests.Stimulation;
-using LabBench.Interface.Experiment;
 using System.Xml.Serialization;
-using static LabBench.Core.XmlTools.XmlTools;
 
 namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
 {

@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 
 using DataMatrix = LabBench.Export.DataMatrix;
 using DataVector = LabBench.Export.DataVector;
+using Function = LabBench.Psychophysics.Function;
 
 namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
 {
@@ -200,7 +201,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
             /// </summary>
             public Point ToPoint()
             {
-                PointStatus status = Response == true ? PointStatus.RESPONSE_YES : PointStatus.RESPONSE_NO;
+                PointStatus status = Response == true ? PointStatus.ACTIVE : PointStatus.INACTIVE;
 
                 return new Point( Time, Intensity, status );
             }

@@ -82,11 +82,11 @@ namespace LabBench.Core.Tests.Meta.Survey.Questions
         }
 
         /// <summary>
-        /// Exports the two times as text, not the elapsed values, under a struct named "data".
+        /// Exports the two times as text, not the elapsed values, under a struct named by the ID.
         /// </summary>
         public override DataObject GetData()
         {
-            return new DataStruct("data",new List<DataObject>()
+            return new DataStruct(ID,new List<DataObject>()
             {
                 new DataString("time", TimeString),
                 new DataString("recording-time", RecordingTimeString)

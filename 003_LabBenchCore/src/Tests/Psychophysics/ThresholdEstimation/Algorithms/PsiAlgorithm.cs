@@ -10,6 +10,7 @@ using System.Xml.Serialization;
 
 using Algorithm = LabBench.Psychophysics.Estimation.Psi.PsiMethod;
 using PsychometricFunction = LabBench.Psychophysics.PsychometricFunction;
+using Function = LabBench.Psychophysics.Function;
 
 
 namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.Algorithms

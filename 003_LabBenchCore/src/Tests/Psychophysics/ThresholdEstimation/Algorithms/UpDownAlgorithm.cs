@@ -41,7 +41,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.Algorithms
         readonly private CalculatedParameter<double> stepSizeDown = new CalculatedParameter<double>();
 
         [XmlAttribute("step-size-type")]
-        public UpDownMethod.StepType StepSizeType { get; set; } = UpDownMethod.StepType.LINEAR;
+        public UpDownMethod.StepType StepSizeType { get; set; } = UpDownMethod.StepType.ABSOLUTE;
 
         [XmlAttribute("start-intensity")]
         public string StartIntensity { get => startIntensity.Script; set => startIntensity.Script = value; }
@@ -103,9 +103,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.Algorithms
             StepSizeDown = "0.06";
             StepSizeReduction = "0.0";
             MaxStepSizeReduction = "1.0";
-            // StepSizeType, StopCriterion and TerminateOnLimit are held here but are never copied
-            // to the method in Initialize.
-            StepSizeType = UpDownMethod.StepType.LINEAR;
+            StepSizeType = UpDownMethod.StepType.ABSOLUTE;
             StopCriterion = UpDownMethod.StopCriterionType.REVERSALS;
             StopRule = "5";
             SkipRule = "0";
@@ -142,6 +140,10 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.Algorithms
             method.StartIntensity = startIntensity.Execute("start-intensity");
             method.MaxIntensity = maxIntensity.Execute("max-intensity");
             method.MinIntensity = minIntensity.Execute("min-intensity");
+            method.StepSizeType = StepSizeType;
+            method.StopCriterion = StopCriterion;
+            method.TerminateOnLimit = TerminateOnLimit;
+            method.Function = Function;
 
             return method.Setup();
         }
