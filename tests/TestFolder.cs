@@ -22,6 +22,10 @@ namespace LabBench.Tests
             Root = Path.Combine(Path.GetTempPath(), "labbench-tests-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(Root);
             Directory.SetCurrentDirectory(Root);
+
+            // LocalStorage reads its default protocol repository when first touched: the stand-in in stubs/.
+            var repository = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "..", "..", "..", "..", "stubs", "protocol-repository");
+            Environment.SetEnvironmentVariable("LABBENCH_REPOSITORY", new Uri(Path.GetFullPath(repository)).AbsoluteUri);
         }
 
         /// <summary>

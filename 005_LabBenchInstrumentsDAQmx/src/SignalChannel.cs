@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
 using NationalInstruments.DAQmx;
-using NationalInstruments;
 
 
 using LabBench.Interface;

@@ -4,7 +4,6 @@ using System.Linq;
 using LabBench.Interface.Setup;
 using LabBench.Interface;
 using NationalInstruments.DAQmx;
-using NationalInstruments;
 using LabBench.Interface.Stimuli;
 
 namespace LabBench.Instruments.DAQmx

@@ -4,7 +4,7 @@ namespace LabBench.Storage
 {
     public enum StorageType
     {
-        FileStorage,
+        File,
     }
 
     public enum UserType

@@ -24,7 +24,8 @@ namespace LabBench.Storage
 
         public static string AppMutex => "972792718acb411eb97f2de0d065ecdd";
 
-        public static string LicenseLocation => "https://vendor.example/LabBench.Licensing/";
+        /// <summary>The environment variable LABBENCH_LICENSE_SERVER, when set, replaces this URL.</summary>
+        public static string LicenseLocation => Environment.GetEnvironmentVariable("LABBENCH_LICENSE_SERVER") ?? "https://vendor.example/LabBench.Licensing/";
 
         public static string DbName => "Licenses";
 
@@ -153,7 +154,8 @@ namespace LabBench.Storage
 
         public static string RepositoryID => "labbench.io";
 
-        public static string RepositoryLocation => "https://vendor.example/LabBench.Protocols/repo/";
+        /// <summary>The environment variable LABBENCH_REPOSITORY, when set, replaces this URL.</summary>
+        public static string RepositoryLocation => Environment.GetEnvironmentVariable("LABBENCH_REPOSITORY") ?? "https://vendor.example/LabBench.Protocols/repo/";
 
         public static bool RepositoryExists(string id) => settings.RepositoryExists(id);
 

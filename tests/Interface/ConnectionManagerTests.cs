@@ -16,11 +16,13 @@ namespace LabBench.Tests.Interface
         [Fact]
         public void ARegisteredFactoryIsFoundAndListed()
         {
+            // A type of its own, so that the drivers' factories stay registered for other tests.
+            var type = (InstrumentType)98;
             var factory = new Factory();
-            ConnectionManager.Register(InstrumentType.DAQmx, factory);
+            ConnectionManager.Register(type, factory);
 
-            Assert.Same(factory, ConnectionManager.GetFactory(InstrumentType.DAQmx));
-            Assert.Contains(InstrumentType.DAQmx, ConnectionManager.GetInstruments());
+            Assert.Same(factory, ConnectionManager.GetFactory(type));
+            Assert.Contains(type, ConnectionManager.GetInstruments());
         }
 
         [Fact]

@@ -255,6 +255,7 @@ namespace LabBench.Core.Tests.Algometry.ConditionedPainRating
                 {
                     var force = GetForce(status.FinalPressure);
                     result.Add(force, GetCondForce(status.FinalPressure));
+                    result.Responder = true;
                     switch (Measurement)
                     {
                         // Under BOTH, this stop follows the press already taken as PDT, so it

@@ -214,6 +214,7 @@ namespace LabBench.Core.Tests.Algometry.StimulusRating
           // Store the status:
           double f = GetForce(status.FinalPressure);
           result.Add(f);
+          result.Responder = true;
 
           switch (Measurement)
           {

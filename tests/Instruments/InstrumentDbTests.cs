@@ -1,0 +1,34 @@
+using LabBench.Instruments;
+using LabBench.Interface;
+using Xunit;
+
+namespace LabBench.Tests.Instruments
+{
+    public class InstrumentDbTests
+    {
+        [Fact]
+        public void CreateRegistersEveryInstrumentType()
+        {
+            TestInstruments.Use();
+
+            Assert.Equal("DAQmx, LIO, Algometry, Display", string.Join(", ", ConnectionManager.GetInstruments()));
+        }
+
+        [Theory]
+        [InlineData(InstrumentType.DAQmx)]
+        [InlineData(InstrumentType.LIO)]
+        [InlineData(InstrumentType.Algometry)]
+        [InlineData(InstrumentType.Display)]
+        public void AnUnlicensedDeviceIsLeftInError(InstrumentType type)
+        {
+            TestInstruments.Use();
+            var record = new InstrumentRecord(type, "COM9", $"{type}-9");
+
+            record.Used = true;
+
+            Assert.True(record.Error);
+            Assert.False(record.Ready);
+            Assert.Equal($"No license found for device [ {record.ID} ]", record.Advice);
+        }
+    }
+}
