@@ -1,5 +1,6 @@
 using System.Text;
 using System.Windows.Forms;
+using LabBench.Storage;
 
 namespace LabBench.Runner
 {
@@ -16,6 +17,17 @@ namespace LabBench.Runner
         public int X { get; set; }
         public int Y { get; set; }
         public FormWindowState WndState { get; set; }
+
+        /// <summary>
+        /// Keeps the state in the local settings under the id, replacing the one kept before.
+        /// </summary>
+        public void Save(string id) => LocalStorage.SetGuiState(id, this.ToXml());
+
+        /// <summary>
+        /// Null when no state is kept under the id.
+        /// </summary>
+        public static GUIState Load(string id) =>
+            LocalStorage.GuiStateExists(id) ? LocalStorage.GetGuiState(id).ToObject<GUIState>() : null;
 
         /// <summary>
         /// WndState is not written to this text.

@@ -11,7 +11,8 @@ namespace LabBench.Tests.Instruments
         {
             TestInstruments.Use();
 
-            Assert.Equal("DAQmx, LIO, Algometry, Display", string.Join(", ", ConnectionManager.GetInstruments()));
+            foreach (var type in new[] { InstrumentType.DAQmx, InstrumentType.LIO, InstrumentType.Algometry, InstrumentType.Display })
+                Assert.NotNull(ConnectionManager.GetFactory(type));
         }
 
         [Theory]

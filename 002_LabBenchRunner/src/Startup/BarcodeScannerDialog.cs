@@ -40,26 +40,31 @@ namespace LabBench.Runner.Startup
             cameraList.Items.Add(d.Name);
           }
           // Setting SelectedIndex fires CameraList_SelectedIndexChanged, which opens the first
-          // camera.
+          // camera; with no cameras nothing is opened.
           cameraList.SelectedIndex = 0;
           cameraList.Enabled = true;
         }
       }
-      // With no cameras, SelectedIndex stays -1 and nothing is opened.
-      OpenCamera();
     }
 
+    /// <summary>
+    /// Runs on the capture thread. Only the first barcode counts; the dialog is closed on its own
+    /// thread.
+    /// </summary>
     private void VideoPlayer_NewFrame(object sender, ref Bitmap image)
     {
+      if (Barcode != null)
+        return;
+
       // A null result means this frame held no readable barcode, so the stream keeps running.
       var result = reader.Decode(image);
       if (result != null)
       {
         Barcode = result.Text;
+        SystemSounds.Beep.Play();
         // Setting DialogResult on a modal form closes it, which raises FormClosing and stops the
         // camera.
-        DialogResult = DialogResult.OK;
-        SystemSounds.Beep.Play();
+        BeginInvoke(new Action(() => DialogResult = DialogResult.OK));
       }
     }
 

@@ -56,7 +56,6 @@ namespace LabBench.Runner.ViewModel
             // The handler is attached to a static event, so it sees state changes from every test,
             // not only the selected one.
             Test.StateChanged += TestStateChanged;
-            Log.Status("SESSION STARTED [ {0} ]", session.Name);
             // Tests for which the creator returns null get no view model and are left out of the
             // list, which can make the list shorter than the protocol.
             CreateTestViewModels();
@@ -171,7 +170,7 @@ namespace LabBench.Runner.ViewModel
                         : "Test is running, press Abort to stop the test";
                     break;
                 case TestState.READY:
-                case TestState.FINISHED:
+                case TestState.COMPLETED:
                     testAdvice = "Test is ready to start";
                     break;
             }
@@ -195,7 +194,7 @@ namespace LabBench.Runner.ViewModel
                     case TestState.READY:
                     case TestState.RUNNING:
                     case TestState.PAUSED:
-                    case TestState.FINISHED:
+                    case TestState.COMPLETED:
                     case TestState.EXCLUDED:
                         Advice = InstrumentDB.Ready ? testAdvice : InstrumentDB.Advice;
                         break;
@@ -319,7 +318,7 @@ namespace LabBench.Runner.ViewModel
         /// otherwise testList is still null.
         /// </summary>
         public bool ProtocolCompleted =>
-            testList.And(t => t.Test.State == TestState.FINISHED || t.Test.State == TestState.EXCLUDED);
+            testList.And(t => t.Test.State == TestState.COMPLETED || t.Test.State == TestState.EXCLUDED);
 
         /// <summary>
         /// Sets every control for the selected test's state; with no selection nothing changes, so
@@ -334,6 +333,7 @@ namespace LabBench.Runner.ViewModel
                 {
                     case TestState.READY:
                         ControlViewEnabled = test.InstructionsEnabled;
+                        DisplayInstructions = test.InstructionsEnabled;
                         PreviousEnabled = PreviousPossible;
                         NextEnabled = NextPossible;
                         StartEnabled = InstrumentDB.Ready;
@@ -348,10 +348,11 @@ namespace LabBench.Runner.ViewModel
                         AcceptAdvice =
                             "Cannot accept the results from a test as no results is currently available";
                         break;
-                    case TestState.FINISHED:
+                    case TestState.COMPLETED:
                         // For a finished test the instruction view opens only when the
                         // instructions replace the result display.
                         ControlViewEnabled = test.InstructionsEnabled && test.InstructionsOverrrideResults;
+                        DisplayInstructions = ControlViewEnabled;
                         PreviousEnabled = PreviousPossible;
                         NextEnabled = NextPossible;
                         // Only a finished test checks Blocked before Start is enabled, since a
@@ -370,6 +371,7 @@ namespace LabBench.Runner.ViewModel
                         break;
                     case TestState.RUNNING:
                         ControlViewEnabled = true;
+                        DisplayInstructions = false;
                         // While a test runs, navigation, Start and Accept stay off so the
                         // selection cannot move away from the running test.
                         StartEnabled = AcceptEnabled = NextEnabled = PreviousEnabled = false;
@@ -389,6 +391,7 @@ namespace LabBench.Runner.ViewModel
                         break;
                     case TestState.PAUSED:
                         ControlViewEnabled = true;
+                        DisplayInstructions = false;
                         StartEnabled = InstrumentDB.Ready;
                         AcceptEnabled = NextEnabled = PreviousEnabled = PauseEnabled = false;
                         AbortEnabled = true;
@@ -404,6 +407,7 @@ namespace LabBench.Runner.ViewModel
                         break;
                     case TestState.PENDING:
                         ControlViewEnabled = true;
+                        DisplayInstructions = false;
                         StartEnabled = PauseEnabled = NextEnabled = PreviousEnabled = false;
                         AcceptEnabled = AbortEnabled = true;
                         ProtocolViewEnabled = false;
@@ -415,6 +419,7 @@ namespace LabBench.Runner.ViewModel
                         break;
                     case TestState.BLOCKED:
                         ControlViewEnabled = test.InstructionsEnabled;
+                        DisplayInstructions = test.InstructionsEnabled;
                         PreviousEnabled = PreviousPossible;
                         NextEnabled = NextPossible;
                         PauseEnabled = AcceptEnabled = AbortEnabled = StartEnabled = false;
@@ -428,6 +433,7 @@ namespace LabBench.Runner.ViewModel
                         break;
                     case TestState.EXCLUDED:
                         ControlViewEnabled = test.InstructionsEnabled;
+                        DisplayInstructions = test.InstructionsEnabled;
                         PreviousEnabled = PreviousPossible;
                         NextEnabled = NextPossible;
                         PauseEnabled = AcceptEnabled = AbortEnabled = StartEnabled = false;
@@ -622,7 +628,7 @@ namespace LabBench.Runner.ViewModel
                             test.Start();
                             break;
                         }
-                        case TestState.FINISHED:
+                        case TestState.COMPLETED:
                         {
                             // Rerunning replaces the stored results, so the operator must confirm;
                             // Cancel leaves the test finished.
@@ -651,23 +657,23 @@ namespace LabBench.Runner.ViewModel
                             test.Activate();
                             break;
                         }
-                        // Start never enables these states; they are reached only when the test
-                        // itself lets Start be used to advance.
-                        case TestState.RUNNING:
-                        case TestState.PENDING:
-                        {
-                            test.Advance();
-                            break;
-                        }
                     }
                 }
             }
         }
 
+        /// <summary>
+        /// Moves a running or pending test on by itself (a survey to its next question); any other
+        /// test is started as by Start.
+        /// </summary>
         public void Advance()
         {
             if (!AdvanceEnabled) return;
-            Start();
+            var test = GetSelectedTest();
+            if (test != null && (test.State == TestState.RUNNING || test.State == TestState.PENDING))
+                test.Advance();
+            else
+                Start();
         }
 
         /// <summary>
@@ -712,6 +718,7 @@ namespace LabBench.Runner.ViewModel
                         case TestState.RUNNING:
                         case TestState.PAUSED:
                         {
+                            aborting = true;
                             test.Abort();
                             break;
                         }
@@ -723,12 +730,15 @@ namespace LabBench.Runner.ViewModel
                                     MessageBoxButtons.YesNo);
                             if (result == DialogResult.Yes)
                             {
+                                aborting = true;
                                 test.Abort();
                             }
 
                             break;
                         }
                     }
+
+                    aborting = false;
                 }
             }
         }
@@ -760,18 +770,25 @@ namespace LabBench.Runner.ViewModel
             }
         }
 
+        private bool aborting;
+
+        /// <summary>
+        /// The change is passed to the sender's view model; the controls follow the selected test.
+        /// </summary>
         private void TestStateChanged(object sender, TestState state)
         {
             var test = GetSelectedTest();
-            // A mismatch is only logged; the code then goes on with the selected test, and if
-            // nothing is selected it fails on the next line.
-            if (!(test == sender)) Log.Error("The test running is not the test that has been selected");
-            tests[test.ID].TestStateChanged(sender, state);
+            if (test != sender) Log.Error("The test running is not the test that has been selected");
+            if (sender is Test changed && tests.TryGetValue(changed.ID, out var viewModel))
+                viewModel.TestStateChanged(sender, state);
+            if (test == null)
+                return;
+
             switch (state)
             {
                 case TestState.PENDING:
                 {
-                    test?.DisplayRunStatistics();
+                    test.DisplayRunStatistics();
                     TestTimerEnabled = false;
                     LogSelectionAllowed = true;
                     break;
@@ -792,24 +809,45 @@ namespace LabBench.Runner.ViewModel
                     LogSelectionAllowed = false;
                     break;
                 }
-                case TestState.FINISHED:
+                case TestState.COMPLETED:
                 {
                     TestTimerEnabled = false;
                     LogSelectionAllowed = true;
-                    // After a test finishes, the view moves on to the next test and may start it,
-                    // so several tests can run one after another without input.
+                    // An aborted rerun reports COMPLETED again (its earlier result is restored);
+                    // only an accepted test runs the post-actions when the protocol is complete,
+                    // and moves on to the next test, which may start by itself.
+                    if (aborting)
+                        break;
                     Title = CreateTitle();
                     Log.Debug($"Test state: {test.State} Protocol completed: {ProtocolCompleted}");
+                    if (ProtocolCompleted)
+                        RunPostActions();
                     NextTest();
                     AutoStart();
                     break;
                 }
             }
 
-            // Reads the state again rather than using the argument, because NextTest or AutoStart
-            // may have just changed the selection or its state.
-            SelectedTestState = test.State;
+            // Reads the selected test again rather than using the argument, because NextTest or
+            // AutoStart may have just changed the selection or its state.
+            SelectedTestState = GetSelectedTest().State;
             UpdateGUI();
+        }
+
+        private void RunPostActions()
+        {
+            foreach (var action in Experiment.Actions)
+            {
+                try
+                {
+                    action.Execute();
+                    Log.Status("Post-action [ {0} ] completed", action.Name);
+                }
+                catch (Exception ex)
+                {
+                    Log.Error("Post-action [ " + action.Name + " ] failed: " + ex.Message);
+                }
+            }
         }
 
         /// <summary>

@@ -131,7 +131,7 @@ namespace LabBench.Runner.ViewModel
                         case UpdateAction.ACCEPTED:
                             OnAccepted();
                             break;
-                        case UpdateAction.RESTARTED:
+                        case UpdateAction.ACTIVATED:
                             OnRestarted();
                             break;
                         case UpdateAction.PAUSED:
@@ -140,7 +140,7 @@ namespace LabBench.Runner.ViewModel
                         case UpdateAction.PENDING:
                             OnPending();
                             break;
-                        case UpdateAction.RUN:
+                        case UpdateAction.RUNNING:
                             OnRun();
                             break;
                         case UpdateAction.STARTED:

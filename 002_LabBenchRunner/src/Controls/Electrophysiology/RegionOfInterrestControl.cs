@@ -62,8 +62,8 @@ namespace LabBench.Runner.Controls.Electrophysiology
             if (model.Signal != null)
             {
                 // Sample rate over 1000 gives samples per millisecond, so the x axis reads in ms:
-                // 20000 Hz gives 20.
-                var s = signalPlot.AddSignal(model.Signal, model.SampleRate / 1000);
+                // 20000 Hz gives 20, 2500 Hz 2.5.
+                var s = signalPlot.AddSignal(model.Signal, model.SampleRate / 1000d);
                 // The offset puts sample zero at Toffset ms, the same axis that T1 and T2 and
                 // mouse clicks use.
                 s.OffsetX = model.Toffset;
@@ -90,7 +90,7 @@ namespace LabBench.Runner.Controls.Electrophysiology
                 // and replaces the previous image.
                 if (model.ROI.Length > 1)
                 {
-                    var s = roiPlot.AddSignal(model.ROI, model.SampleRate / 1000);
+                    var s = roiPlot.AddSignal(model.ROI, model.SampleRate / 1000d);
                     s.Color = model.Active ? Color.DarkGreen : Color.DarkRed;
                     s.MarkerSize = 0;
 

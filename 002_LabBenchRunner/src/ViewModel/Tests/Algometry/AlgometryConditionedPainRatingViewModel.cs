@@ -1,5 +1,4 @@
 using LabBench.Core;
-using LabBench.Core.MathTools;
 using LabBench.Core.Tests.Algometry.ConditionedPainRating;
 using System;
 using System.Collections.Generic;
@@ -42,7 +41,7 @@ namespace LabBench.Runner.ViewModel.Tests.Algometry
 				{
 					// The tolerance threshold is withheld while the test is running and shown only
 					// once it has stopped; the detection threshold is shown at once.
-					PTT = state != TestState.Running ? result.PTT : -1;
+					PTT = state != TestState.RUNNING ? result.PTT : -1;
 					PDT = result.PDT;
 				}
 				else

@@ -61,9 +61,10 @@ namespace LabBench.Runner.ViewModel.Tests.Algometry
                     // PDT is reported only if the rating ever rose above the detection threshold;
                     // VAS.Max() needs the non-empty check above.
                     PDT = result.VAS.Max() > result.VASPainDetectionThreshold ? result.PDT : -1;
-                    // An aborted test never reached tolerance, so PTT and PTL are withheld.
-                    PTT = state != Core.TestState.Aborted ? result.PTT : -1;
-                    PTL = state != Core.TestState.Aborted ? result.PTL : -1;
+                    // An aborted run's data is discarded by the session, so a result shown here
+                    // always holds its tolerance values.
+                    PTT = result.PTT;
+                    PTL = result.PTL;
                 }
                 else
                 {

@@ -92,10 +92,10 @@ namespace LabBench.Runner.ViewModel.Tests.Algometry
 					// A pain detection value is only shown if some rating rose above the VAS
 					// detection threshold; otherwise the subject never reported pain.
 					PDT = result.VAS.Max() > result.VASPainDetectionThreshold ? result.PDT : -1; 
-					// Aborted tests never reached tolerance, so tolerance and tolerance limit are
-					// hidden.
-					PTT = state == TestState.Aborted ? -1 : result.PTT;
-					PTL = state == TestState.Aborted ? -1 : result.PTL;
+					// An aborted run's data is discarded by the session, so a result shown here
+					// always holds its tolerance values.
+					PTT = result.PTT;
+					PTL = result.PTL;
 				}
 				else
 				{

@@ -90,8 +90,8 @@ namespace LabBench.Runner.ViewModel.Tests.Algometry
 				if (result.Pressure.Count > 0)
 				{
 					PDT = result.PDT;
-					// Tolerance is hidden for aborted tests, while detection is kept.
-					PTT = state == TestState.Aborted ? -1 : result.PTT;
+					// An aborted run's data is discarded by the session, so tolerance is always shown.
+					PTT = result.PTT;
 				}
 				else
 				{

@@ -72,8 +72,8 @@ namespace LabBench.Runner.ViewModel.Tests.Algometry
 				if (result.Pressure.Count > 0)
 				{
 					PDT = result.PDT;
-					// Aborted tests show no tolerance, while detection is still shown.
-					PTT = state == TestState.Aborted ? -1 : result.PTT;
+					// An aborted run's data is discarded by the session, so tolerance is always shown.
+					PTT = result.PTT;
 				}
 				else
 				{

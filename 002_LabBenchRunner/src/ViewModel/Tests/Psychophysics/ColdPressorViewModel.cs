@@ -78,8 +78,8 @@ namespace LabBench.Runner.ViewModel.Tests.Psychophysics
         {
             get
             {
-                // True only in RUN; paused or pending states read as not running.
-                return Current.State == LabBench.Core.TestState.RUN;
+                // True only in RUNNING; paused or pending states read as not running.
+                return Current.State == LabBench.Core.TestState.RUNNING;
             }
         }
             

@@ -1,7 +1,6 @@
 using LabBench.Core;
 using LabBench.Core.Tests;
 using LabBench.Core.Tests.Meta.Survey.Questions;
-using LabBench.Interface.ViewModel.Tests;
 using Asset = LabBench.Core.Asset;
 
 namespace LabBench.Runner.ViewModel.Tests.Meta.Survey

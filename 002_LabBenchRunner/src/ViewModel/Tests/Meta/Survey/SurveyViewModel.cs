@@ -110,17 +110,19 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
         }
 
         /// <summary>
-        /// Navigation only moves the test; the displayed state updates when the resulting lifecycle
-        /// event calls UpdateModel.
+        /// Navigation moves the test and then reports it running, so the lifecycle event calls
+        /// UpdateModel for the question now shown.
         /// </summary>
         internal void Previous()
         {
             Current.PreviousQuestion();
+            Current.NotifyRunning();
         }
 
         internal void Next()
         {
             Current.NextQuestion();
+            Current.NotifyRunning();
         }
 
         private void UpdateModel()

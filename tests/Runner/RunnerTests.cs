@@ -1,0 +1,115 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using LabBench.Core;
+using LabBench.Core.Tests.Meta.Survey;
+using LabBench.Core.Tests.Meta.Survey.Questions;
+using LabBench.Runner;
+using LabBench.Runner.Startup;
+using LabBench.Runner.ViewModel;
+using LabBench.Runner.ViewModel.Tests.Meta.Survey;
+using LabBench.Storage;
+using LabBench.Tests.Instruments;
+using Xunit;
+
+namespace LabBench.Tests.Runner
+{
+    public class RunnerTests
+    {
+        [Fact]
+        public void TheWizardsLoginRefusesAWrongPasswordAndAcceptsTheRightOne()
+        {
+            TestStorage.Use();
+            var name = "u" + Guid.NewGuid().ToString("N");
+            StorageDB.Users.Add(name).SetPassword("secret");
+
+            using (var wizard = new StartupWizard())
+            {
+                var login = wizard.CurrentPage;
+                login.Controls["Username"].Text = name;
+                login.Controls["Password"].Text = "wrong";
+                // The refusal is shown in a message box; a timer closes it.
+                using (var timer = new Timer { Interval = 200, Enabled = true })
+                {
+                    timer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f != wizard).ToList().ForEach(f => f.Close());
+                    wizard.Next();
+                }
+                Assert.Null(wizard.User);
+                Assert.Same(login, wizard.CurrentPage);
+
+                login.Controls["Password"].Text = "secret";
+                wizard.Next();
+                Assert.Equal(name, wizard.User.Name);
+                Assert.IsType<ExperimentPage>(wizard.CurrentPage);
+            }
+        }
+
+        [Fact]
+        public void ASurveySessionAnswersEveryQuestionTypeIsStoredAndRunsThePostActions()
+        {
+            TestInstruments.Use();
+            TestStorage.Use();
+            var id = "r" + Guid.NewGuid().ToString("N");
+            var folder = TestFolder.Create();
+            var xml = $"<experiment id='{id}' name='{id}' protocol='survey@labbench.io'><experimental-setup><devices/><device-mapping/></experimental-setup>" +
+                $"<post-actions><export-to-csv name='csv' location='{folder}' filename='answers.csv'><item name='n' value='1 + 1' default='NA'/></export-to-csv></post-actions></experiment>";
+            var uninstalled = xml.ToObject<Experiment>();
+            LocalStorage.SetInstrumentMap(id, uninstalled.CreateDefaultInstrumentMap().ToXml());
+            var experiment = Experiment.Load(StorageDB.Experiments.Add(id, id, xml, LocalStorage.RetrieveProtocol(uninstalled.ProtocolID),
+                uninstalled.Protocol.Assets.RetrieveAllAssets(uninstalled.ProtocolID)));
+            var session = Program.OpenSession(experiment, "S1");
+            LocalStorage.InitializeLog(session.SessionRecord);
+            experiment.Initialize(session);
+            var model = new SessionViewModel(session, experiment);
+            model.StartSession();
+            model.SelectTest(0);
+            var survey = (SurveyViewModel)model.SelectedTest;
+
+            model.Start();
+            for (int step = 0; step < 20 && model.SelectedTest.State == TestState.RUNNING; step++)
+            {
+                switch (survey.QuestionViews.Single(q => q.QuestionID == survey.QuestionID))
+                {
+                    case SingleLineTextViewModel text: text.SetAnswer("ABC"); break;
+                    case BooleanViewModel boolean: boolean.SetAnswer(true); break;
+                    case MultipleChoiceViewModel choice: choice.SetAnswer(1); break;
+                    case NumericViewModel numeric:
+                        numeric.SetAnswer(17);
+                        Assert.NotEmpty(numeric.Error);
+                        Assert.False(survey.NextEnabled);
+                        numeric.SetAnswer(30);
+                        break;
+                    case LikertViewModel likert: likert.SetAnswer(2); break;
+                    case BooleanListViewModel list: list.SetAnswer("coffee", true); break;
+                    case DateTimeViewModel time: time.SetAnswer(new DateTime(2020, 1, 2, 12, 30, 0)); break;
+                }
+                model.Advance();
+                model.Run();
+            }
+            Assert.Equal("Finish", survey.NextLabel);
+            model.Advance();
+
+            Assert.True(model.ProtocolCompleted);
+            Assert.Equal("n\n2\n", File.ReadAllText(Path.Combine(folder, "answers.csv")).Replace("\r", ""));
+            var stored = (SurveyResult)Session.Load(session.SessionRecord, experiment.Protocol)["S1"];
+            Assert.True(stored.Completed);
+            Assert.Equal(new object[] { true, "ABC", true, 1, 30.0, 2 }, new[] { "welcome", "initials", "slept", "hand", "age", "mood" }.Select(q => stored[q]));
+            Assert.True(((IDictionary<string, bool>)stored["today"])["coffee"]);
+            Assert.Equal(new DateTime(2020, 1, 2, 12, 30, 0), ((DateTimeAnswer)stored.GetAnswer("meal")).Time);
+        }
+
+        [Fact]
+        public void TheWindowStateIsKeptPerExperiment()
+        {
+            new GUIState { HSplitter = 400, VSplitter = 250, Width = 1000, Height = 700, X = 10, Y = 20, WndState = FormWindowState.Maximized }.Save("state-test");
+
+            var state = GUIState.Load("state-test");
+
+            Assert.Equal(new[] { 400, 250, 1000, 700, 10, 20 }, new[] { state.HSplitter, state.VSplitter, state.Width, state.Height, state.X, state.Y });
+            Assert.Equal(FormWindowState.Maximized, state.WndState);
+            Assert.Null(GUIState.Load("no-such-experiment"));
+        }
+    }
+}
