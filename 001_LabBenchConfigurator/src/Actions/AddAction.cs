@@ -120,7 +120,7 @@ namespace LabBench.Configurator.Actions
                             else
                             {
                                 // license missing
-                                Console.WriteLine(fmtStr, "", "Failed", "", source, "Invalid license");
+                                Console.WriteLine(fmtStr, connection.Value, "Failed", "", source, "Invalid license");
                             }
 
                         }
@@ -148,8 +148,8 @@ namespace LabBench.Configurator.Actions
 
         /// <summary>
         /// Return codes: 0 when added or when the deserialized ID already exists, 2 when the file
-        /// cannot be deserialized, 3 when validation fails; an installed sanitized name or a
-        /// missing file throws.
+        /// cannot be deserialized, 3 when validation fails; an installed sanitized name (without
+        /// -o) or a missing file throws.
         /// </summary>
         protected int AddExperiment(IUserRecord user)
         {
@@ -158,6 +158,9 @@ namespace LabBench.Configurator.Actions
             var experimentPath = GetExperimentFileName(Experiment);
             var expId = SanitizeExperimentName(Experiment);
 
+            // -o removes the installed experiment and its data before the file is added again
+            if (OverwriteExperiment && File.Exists(experimentPath) && StorageDB.Experiments.Exists(expId))
+                StorageDB.Experiments.Remove(expId);
 
             // experiment already exists
             if (StorageDB.Experiments.Exists(expId))
@@ -242,7 +245,7 @@ namespace LabBench.Configurator.Actions
                     Console.WriteLine("failed!");
                     Console.WriteLine();
                     Console.WriteLine("Failed to add experiment as it contained errors.");
-                    Console.WriteLine("   Please run: labexp check " + Experiment);
+                    Console.WriteLine("   Please run: labexp check -e " + Experiment);
                     errorCode = 3;
                 }
             }
@@ -299,8 +302,8 @@ namespace LabBench.Configurator.Actions
             if (AccessControl.Enabled)
             {
                 // the user already exists
-                if (StorageDB.Users.Exists(UserName))
-                    throw new InvalidOperationException("A user with username [ " + UserName + " ] allready exists in the system");
+                if (StorageDB.Users.Exists(User))
+                    throw new InvalidOperationException("A user with username [ " + User + " ] allready exists in the system");
 
                 AddUser(User, type);
             }

@@ -63,7 +63,6 @@ namespace LabBench.Configurator.Actions
 
         /// <summary>
         /// Anyone can change their own password; only an Administrator can change another user's.
-        /// This method returns 1 even on success.
         /// </summary>
         private int ChangePassword(IUserRecord user)
         {
@@ -107,7 +106,7 @@ namespace LabBench.Configurator.Actions
                 Console.WriteLine("Access control not enabled for this installation of LabBench");
             }
 
-            return 1;
+            return 0;
         }
 
 

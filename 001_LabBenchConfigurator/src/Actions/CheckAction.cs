@@ -35,7 +35,7 @@ namespace LabBench.Configurator.Actions
         [Option('e', "experiment", SetName = "experiment", HelpText = "Check an uninstalled experiment definition file (*.expx)", Default = null)]
         public string ExperimentID { get; set; }
 
-        [Option('p', "Protocol", SetName = "repository", HelpText = "Check an protocol", Default = null)]
+        [Option('p', "protocol", SetName = "repository", HelpText = "Check an protocol", Default = null)]
         public string Protocol { get; set; }
 
         /// <summary>
@@ -71,7 +71,7 @@ namespace LabBench.Configurator.Actions
                 Delete();
                 Console.SetCursorPosition(0, line);
                 
-                Console.Write(deviceFmtStr, instrument.ID, instrument.Connection, instrument.Instrument.Error, instrument.Instrument.Ready, instrument.Instrument.Advice);
+                Console.Write(deviceFmtStr, instrument.ID, instrument.Connection, instrument.Error, instrument.Ready, instrument.Advice);
                 // Remembers the end column so the next Delete knows how far to blank.
                 this.row = Console.CursorLeft;
             }
@@ -160,18 +160,19 @@ namespace LabBench.Configurator.Actions
 
                 Console.CursorVisible = false;
 
-                // Passes the text as typed, not the parsed enum, so the ID match uses the user's
-                // spelling.
-                Initialize(Device);
+                // Passes the parsed type, so "algometry" matches the ID "Algometry:1".
+                Initialize(type.ToString());
 
                 while (running)
                 {
                     Thread.Sleep(50);
                     Update();
 
-                    if (Console.KeyAvailable)
+                    // Redirected input ends the check after one refresh, so a script can run it.
+                    if (Console.IsInputRedirected || Console.KeyAvailable)
                     {
-                        Console.ReadKey(true);
+                        if (!Console.IsInputRedirected)
+                            Console.ReadKey(true);
 
                         running = false;
                     }
@@ -190,7 +191,7 @@ namespace LabBench.Configurator.Actions
 
         /// <summary>
         /// Returns 1 when any issue is listed, even if the conclusion says the experiment can be
-        /// added; only a Fatal issue blocks adding.
+        /// added; as in add, an Error or Fatal issue blocks adding.
         /// </summary>
         private int CheckExperiment()
         {
@@ -234,7 +235,7 @@ namespace LabBench.Configurator.Actions
                             Console.WriteLine(fmtStr, row, r.ErrorCode, r.Severity.ToString(), r.Message);
                             ++row;
 
-                            if (r.Severity == ResultSeverity.Fatal)
+                            if (r.Severity == ResultSeverity.Error || r.Severity == ResultSeverity.Fatal)
                             {
                                 conclusiveReport = false;
                             }

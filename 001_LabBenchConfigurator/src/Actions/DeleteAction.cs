@@ -39,7 +39,7 @@ namespace LabBench.Configurator.Actions
                 {
                     if (user != null)
                     {
-                        if (user.UserType == UserType.User)
+                        if (user.UserType == UserType.Operator)
                         {
                             if (!user.Access(ExperimentID))
                                 throw new InvalidOperationException("You do not have access to the experiment from which you are trying to delete sessions");

@@ -69,7 +69,7 @@ namespace LabBench.Configurator.Actions
 
                 if (user != null)
                 {
-                    if (user.UserType == UserType.User)
+                    if (user.UserType == UserType.Operator)
                     {
                         if (!user.Access(Value))
                             throw new InvalidOperationException("You do not have access to the experiment you are trying to export");

@@ -71,7 +71,7 @@ namespace LabBench.Configurator.Actions
 
                     if (user != null)
                     {
-                        if (user.UserType == UserType.User)
+                        if (user.UserType == UserType.Operator)
                         {
                             if (!user.Access(ExperimentID))
                                 throw new InvalidOperationException("You do not have access to the experiment you are trying to remove");
@@ -131,7 +131,7 @@ namespace LabBench.Configurator.Actions
                 {
                     if (toBeRemoved.Name == user.Name)
                         throw new InvalidOperationException("You cannot remove your own account");
-                    if (user.UserType != UserType.Admin)
+                    if (user.UserType != UserType.Administrator)
                         throw new InvalidOperationException("Only administrators can remove users from the system");
                 }
 

@@ -2,7 +2,6 @@ using CommandLine;
 using LabBench.Core;
 using LabBench.Interface.Validation;
 using LabBench.Storage;
-using LabBench.Storage.Helper;
 using System;
 using System.Linq;
 
@@ -35,7 +34,7 @@ namespace LabBench.Configurator.Actions
 
             // Checks the ID before the storage lookup, so a bad ID fails here rather than inside
             // GetRecord.
-            ValidateExperimentID(ID);
+            ValidateExperiment(ID);
             IExperimentRecord record = StorageDB.Experiments.GetRecord(ID);
 
             System.Console.Write($"Loading experiment ... ");

@@ -2,7 +2,6 @@ using CommandLine;
 using LabBench.Configurator.Utility;
 using LabBench.Core;
 using LabBench.Storage;
-using LabBench.Storage.Helper;
 using System;
 
 namespace LabBench.Configurator.Actions

@@ -5,7 +5,7 @@ using System.Diagnostics;
 
 using CommandLine;
 
-namespace LabBench.Configurator.System
+namespace LabBench.Configurator.Actions
 {
     /// <summary>
     /// Verb for storage: the "view" option set shows paths, the "configure" set chooses a method
@@ -73,9 +73,9 @@ namespace LabBench.Configurator.System
                 {
                     Console.WriteLine("Failed!");
                     Console.WriteLine("  " + ex.Message);
-                    // A failure is reported and rolled back, but the method still returns 0, so
-                    // the exit code does not show it.
+                    // A failure is reported and rolled back, and the exit code shows it.
                     LocalStorage.StorageMethod = oldMethod;
+                    return 1;
                 }
             }
             else
@@ -126,9 +126,7 @@ namespace LabBench.Configurator.System
                     return 1;
                 }
 
-                // The result of SetupStorageMethod is dropped, so an unknown method prints the
-                // list but Execute still returns 0.
-                SetupStorageMethod();
+                return SetupStorageMethod();
             }
 
             return 0;
