@@ -47,6 +47,31 @@ namespace LabBench.Tests.Runner
         }
 
         [Fact]
+        public void TheBarcodeDialogReadsTheSubjectFromTheCamera()
+        {
+            var picture = Path.Combine(TestFolder.Create(), "barcode.png");
+            new ZXing.BarcodeWriter { Format = ZXing.BarcodeFormat.QR_CODE, Options = { Width = 200, Height = 200 } }.Write("S042").Save(picture);
+            Environment.SetEnvironmentVariable("LABBENCH_CAMERA_IMAGE", picture);
+            try
+            {
+                using (var dialog = new BarcodeScannerDialog())
+                using (var timeout = new Timer { Interval = 10000, Enabled = true })
+                {
+                    timeout.Tick += (s, e) => dialog.Close();
+                    Assert.Equal("Simulated camera (barcode.png)", dialog.Controls.OfType<ComboBox>().Single().Text);
+                    // The camera streams from the moment the dialog is made, before its window shows.
+                    System.Threading.Thread.Sleep(500);
+                    Assert.Equal(DialogResult.OK, dialog.ShowDialog());
+                    Assert.Equal("S042", dialog.Barcode);
+                }
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("LABBENCH_CAMERA_IMAGE", null);
+            }
+        }
+
+        [Fact]
         public void ASurveySessionAnswersEveryQuestionTypeIsStoredAndRunsThePostActions()
         {
             TestInstruments.Use();

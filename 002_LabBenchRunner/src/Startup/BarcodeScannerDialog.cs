@@ -49,11 +49,11 @@ namespace LabBench.Runner.Startup
 
     /// <summary>
     /// Runs on the capture thread. Only the first barcode counts; the dialog is closed on its own
-    /// thread.
+    /// thread, so frames that come before its window exists are skipped.
     /// </summary>
     private void VideoPlayer_NewFrame(object sender, ref Bitmap image)
     {
-      if (Barcode != null)
+      if (Barcode != null || !IsHandleCreated)
         return;
 
       // A null result means this frame held no readable barcode, so the stream keeps running.

@@ -156,7 +156,8 @@ namespace LabBench.Runner.ViewModel.Tests.Electrophysiology
 
 		protected override void OnPending()
 		{
-			
+			// The sweep that ends the test comes with this update, not with a running one.
+			OnRun();
 		}
 	}
 }

@@ -165,6 +165,7 @@ namespace LabBench.Runner.ViewModel.Tests.Psychophysics
                 
                 t.Channels
                     .ForEach((c) => dbSeries[c.ID].Replace(result.GetEstimate(c.ID).Points));
+                ChannelStatus = string.Format("Points: {0}", result.GetEstimate(t.ActiveID).DataPoints.Count);
             }
             // Refreshes curves from any stored result, then drops the marker because no stimulus
             // is pending.
