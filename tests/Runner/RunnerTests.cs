@@ -7,6 +7,7 @@ using LabBench.Core;
 using LabBench.Core.Tests.Meta.Survey;
 using LabBench.Core.Tests.Meta.Survey.Questions;
 using LabBench.Runner;
+using LabBench.Runner.Controls;
 using LabBench.Runner.Startup;
 using LabBench.Runner.ViewModel;
 using LabBench.Runner.ViewModel.Tests.Meta.Survey;
@@ -74,16 +75,9 @@ namespace LabBench.Tests.Runner
         [Fact]
         public void ASurveySessionAnswersEveryQuestionTypeIsStoredAndRunsThePostActions()
         {
-            TestInstruments.Use();
-            TestStorage.Use();
-            var id = "r" + Guid.NewGuid().ToString("N");
             var folder = TestFolder.Create();
-            var xml = $"<experiment id='{id}' name='{id}' protocol='survey@labbench.io'><experimental-setup><devices/><device-mapping/></experimental-setup>" +
-                $"<post-actions><export-to-csv name='csv' location='{folder}' filename='answers.csv'><item name='n' value='1 + 1' default='NA'/></export-to-csv></post-actions></experiment>";
-            var uninstalled = xml.ToObject<Experiment>();
-            LocalStorage.SetInstrumentMap(id, uninstalled.CreateDefaultInstrumentMap().ToXml());
-            var experiment = Experiment.Load(StorageDB.Experiments.Add(id, id, xml, LocalStorage.RetrieveProtocol(uninstalled.ProtocolID),
-                uninstalled.Protocol.Assets.RetrieveAllAssets(uninstalled.ProtocolID)));
+            var experiment = Experiment.Load(InstallSurvey($"<post-actions><export-to-csv name='csv' location='{folder}' filename='answers.csv'>" +
+                "<item name='n' value='1 + 1' default='NA'/></export-to-csv></post-actions>"));
             var session = Program.OpenSession(experiment, "S1");
             LocalStorage.InitializeLog(session.SessionRecord);
             experiment.Initialize(session);
@@ -91,6 +85,7 @@ namespace LabBench.Tests.Runner
             model.StartSession();
             model.SelectTest(0);
             var survey = (SurveyViewModel)model.SelectedTest;
+            using var view = ControlCreator.Create(survey);
 
             model.Start();
             for (int step = 0; step < 20 && model.SelectedTest.State == TestState.RUNNING; step++)
@@ -106,7 +101,8 @@ namespace LabBench.Tests.Runner
                         Assert.False(survey.NextEnabled);
                         numeric.SetAnswer(30);
                         break;
-                    case LikertViewModel likert: likert.SetAnswer(2); break;
+                    // The likert answer is chosen in the survey's view: "Good" is the third choice, of value 3.
+                    case LikertViewModel: TestViewTests.All(view).OfType<RadioButton>().Single(b => b.Text == "Good").Checked = true; break;
                     case BooleanListViewModel list: list.SetAnswer("coffee", true); break;
                     case DateTimeViewModel time: time.SetAnswer(new DateTime(2020, 1, 2, 12, 30, 0)); break;
                 }
@@ -120,9 +116,54 @@ namespace LabBench.Tests.Runner
             Assert.Equal("n\n2\n", File.ReadAllText(Path.Combine(folder, "answers.csv")).Replace("\r", ""));
             var stored = (SurveyResult)Session.Load(session.SessionRecord, experiment.Protocol)["S1"];
             Assert.True(stored.Completed);
-            Assert.Equal(new object[] { true, "ABC", true, 1, 30.0, 2 }, new[] { "welcome", "initials", "slept", "hand", "age", "mood" }.Select(q => stored[q]));
+            Assert.Equal(new object[] { true, "ABC", true, 1, 30.0, 3 }, new[] { "welcome", "initials", "slept", "hand", "age", "mood" }.Select(q => stored[q]));
             Assert.True(((IDictionary<string, bool>)stored["today"])["coffee"]);
             Assert.Equal(new DateTime(2020, 1, 2, 12, 30, 0), ((DateTimeAnswer)stored.GetAnswer("meal")).Time);
+        }
+
+        [Fact]
+        public void TheLanguageChosenInTheWizardIsTheSessionsLanguage()
+        {
+            var record = InstallSurvey("");
+            var name = "u" + Guid.NewGuid().ToString("N");
+            StorageDB.Users.Add(name).AddExperiment(record.ID);
+
+            using (var wizard = new StartupWizard())
+            {
+                wizard.CurrentPage.Controls["Username"].Text = name;
+                wizard.Next();
+                Choose(wizard, $"{record.Name} [ {record.ID} ]");
+                Assert.IsType<LanguagePage>(wizard.CurrentPage);
+                Choose(wizard, "Dansk");
+                wizard.CurrentPage.Controls.OfType<TextBox>().Single().Text = "S1";
+                wizard.Next();
+                Assert.Equal(DialogResult.OK, wizard.DialogResult);
+
+                var session = Program.OpenSession(wizard.Experiment, wizard.Subject);
+                wizard.Experiment.Initialize(session);
+                Assert.Equal("da", TestContext.Defines["Language"]);
+            }
+        }
+
+        private static void Choose(StartupWizard wizard, string item)
+        {
+            var list = wizard.CurrentPage.Controls.OfType<ListBox>().Single();
+            list.SelectedIndex = list.Items.Cast<object>().Select(i => i.ToString()).ToList().IndexOf(item);
+            wizard.Next();
+        }
+
+        /// <summary>
+        /// Installs an experiment of the sample survey (no device) with the post-actions given.
+        /// </summary>
+        private static IExperimentRecord InstallSurvey(string postActions)
+        {
+            TestInstruments.Use();
+            TestStorage.Use();
+            var id = "r" + Guid.NewGuid().ToString("N");
+            var xml = $"<experiment id='{id}' name='{id}' protocol='survey@labbench.io'><experimental-setup><devices/><device-mapping/></experimental-setup>{postActions}</experiment>";
+            var uninstalled = xml.ToObject<Experiment>();
+            LocalStorage.SetInstrumentMap(id, uninstalled.CreateDefaultInstrumentMap().ToXml());
+            return StorageDB.Experiments.Add(id, id, xml, LocalStorage.RetrieveProtocol(uninstalled.ProtocolID), uninstalled.Protocol.Assets.RetrieveAllAssets(uninstalled.ProtocolID));
         }
 
         [Fact]

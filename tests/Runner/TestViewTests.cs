@@ -197,7 +197,7 @@ namespace LabBench.Tests.Runner
 
         private static object Get(object owner, string name) => owner.GetType().GetProperty(name).GetValue(owner);
 
-        private static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
+        internal static IEnumerable<Control> All(Control control) => control.Controls.Cast<Control>().SelectMany(c => All(c).Prepend(c));
 
         private static string Text(Control control) => string.Join("\n", All(control).OfType<Label>().Select(l => l.Text));
 

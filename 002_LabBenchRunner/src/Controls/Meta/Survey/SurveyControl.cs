@@ -117,8 +117,12 @@ namespace LabBench.Runner.Controls.Meta.Survey
                     AddChoices(controls, choice.Choices, answer as int? ?? -1, choice.SetAnswer);
                     break;
                 case LikertViewModel likert:
-                    AddChoices(controls, likert.Choices.Select(c => c.Label).ToList(), answer as int? ?? -1, likert.SetAnswer);
+                {
+                    // A likert answer is the value of the chosen step, not its position.
+                    var steps = likert.Choices.Select(c => c.Value).ToList();
+                    AddChoices(controls, likert.Choices.Select(c => c.Label).ToList(), answer is int value ? steps.IndexOf(value) : -1, i => likert.SetAnswer(steps[i]));
                     break;
+                }
                 case BooleanListViewModel list:
                 {
                     var values = answer as IDictionary<string, bool>;

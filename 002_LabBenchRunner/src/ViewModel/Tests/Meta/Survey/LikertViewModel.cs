@@ -8,7 +8,7 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
 		public IList<LikertQuestion.LikertChoice> Choices => GetQuestion<LikertQuestion>().Choices;
 
 		/// <summary>
-		/// The index is passed on as given; this view model never compares it against Choices.
+		/// The choice's value is passed on as given; this view model never compares it against Choices.
 		/// </summary>
 		public void SetAnswer(int answer)
         {
