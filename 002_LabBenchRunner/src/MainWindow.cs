@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
@@ -33,6 +34,7 @@ namespace LabBench.Runner
         private readonly ToolStripMenuItem about = new ToolStripMenuItem("&About");
         private readonly Timer testTimer = new Timer();
         private readonly Timer heartbeat = new Timer { Interval = 500 };
+        private readonly Dictionary<TestViewModel, Control> testControls = new Dictionary<TestViewModel, Control>();
         private Control testControl;
 
         public MainWindow(Experiment experiment, Session session)
@@ -88,6 +90,7 @@ namespace LabBench.Runner
                 hsplit.SplitterDistance = state?.HSplitter ?? hsplit.Height * 2 / 3;
             };
             FormClosing += (s, e) => SaveState();
+            Disposed += (s, e) => testControls.Values.ToList().ForEach(c => c?.Dispose());
         }
 
         private void BuildLayout()
@@ -174,11 +177,17 @@ namespace LabBench.Runner
                 testList.Items[model.SelectedIndex].Selected = true;
         }
 
+        /// <summary>
+        /// Each test keeps its control for the session: a control draws only as its view model
+        /// reports changes, so one made anew for a test that has run would not show its data.
+        /// </summary>
         private void ShowTest()
         {
-            testControl?.Dispose();
-            testControl = model.SelectedTest != null ? ControlCreator.Create(model.SelectedTest) : null;
-            model.SelectedTest?.Focus();
+            var test = model.SelectedTest;
+            testControl = null;
+            if (test != null && !testControls.TryGetValue(test, out testControl))
+                testControls[test] = testControl = ControlCreator.Create(test);
+            test?.Focus();
             ShowView();
         }
 
@@ -188,7 +197,7 @@ namespace LabBench.Runner
         /// </summary>
         private void ShowView()
         {
-            foreach (var control in testView.Controls.Cast<Control>().Where(c => c != testControl).ToList())
+            foreach (var control in testView.Controls.Cast<Control>().Where(c => !testControls.ContainsValue(c)).ToList())
                 control.Dispose();
             testView.Controls.Clear();
 
