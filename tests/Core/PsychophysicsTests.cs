@@ -6,8 +6,10 @@ using LabBench.Core.Tests.ElectroPhysiology.RegionOfInterest;
 using LabBench.Core.Tests.ElectroPhysiology.StimulusResponse;
 using LabBench.Core.Tests.Psychophysics.ColdPresser;
 using LabBench.Core.Tests.Psychophysics.ThresholdEstimation;
+using LabBench.Core.Tests.Psychophysics.ThresholdEstimation.Algorithms;
 using LabBench.Devices;
 using LabBench.Interface;
+using LabBench.Storage;
 using NationalInstruments.DAQmx;
 using Xunit;
 
@@ -63,6 +65,19 @@ namespace LabBench.Tests.Core
             Assert.All(estimate.DataPoints, p => Assert.Equal(p.Intensity > 4.5, p.Response));
             if (test.SampleResponses)
                 Assert.All(estimate.DataPoints, p => Assert.Equal(p.Intensity / 2, p.Sweep.Channels[0].Max, 2));
+        }
+
+        [Fact]
+        public void APercentwisePsiGridIsGeometricFromX0ToX1()
+        {
+            var protocol = ("<protocol id='p' name='P'><tests><psychophysics-threshold-estimation ID='T' name='T'><channels><channel ID='C' name='C' Imax='10'>" +
+                "<psi-method><quick alpha='0.5' beta='1' lambda='0.02' gamma='0'/><alpha n='3' x0='0.1' x1='10'/><beta n='5' x0='0.5' x1='20'/>" +
+                "<intensity n='3' x0='0.1' x1='1'/></psi-method><pulse Is='x' Ts='1' Tdelay='0'/></channel></channels><yes-no-task/>" +
+                "</psychophysics-threshold-estimation></tests></protocol>").ToObject<Protocol>();
+            var psi = (PsiAlgorithm)((ThresholdEstimationTest)protocol.Tests[0]).Channels[0].Algorithm;
+
+            Assert.Equal(new[] { 0.1, 1, 10 }, psi.AlphaRange.Generate().Select(x => Math.Round(x, 9)));
+            Assert.Equal(Enumerable.Range(0, 5).Select(i => Math.Round(0.5 * Math.Pow(40, i / 4.0), 9)), psi.BetaRange.Generate().Select(x => Math.Round(x, 9)));
         }
 
         [Fact]

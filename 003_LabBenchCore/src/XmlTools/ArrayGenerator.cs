@@ -108,10 +108,9 @@ namespace LabBench.Core.XmlTools
 		protected static double[] Geomspace(double x0, double x1, int N)
 		{
 			double[] arr = new double[N];
-			// The growth ratio is fixed by x0 alone, which reaches 1 after N-1 steps. For example,
-			// x0 0.01 and N 3 gives a ratio of 10, so 0.01 then 0.1. The last point is then set to
-			// x1 directly.
-			double x = Math.Log(1/(double)x0)/(N - 1);
+			// The growth ratio takes x0 to x1 in N-1 steps. For example, x0 0.1, x1 10 and N 3
+			// gives a ratio of 10, so 0.1, 1 and 10. The last point is set to x1 directly.
+			double x = Math.Log((double)x1/(double)x0)/(N - 1);
 			double L = Math.Exp(x) - 1;
 			
 			arr[0] = x0;
