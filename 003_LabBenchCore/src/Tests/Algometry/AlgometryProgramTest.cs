@@ -11,7 +11,7 @@ namespace LabBench.Core.Tests.Algometry
     /// <summary>
     /// Runs the pressure program of a subclass on the primary cuff, or on both cuffs, while the VAS
     /// is recorded throughout. The test ends when the program has run to its end, or when the
-    /// subject presses the stop button.
+    /// algometer stops by the subclass's stop criterion (by default the subject's stop button).
     /// </summary>
     public abstract class AlgometryProgramTest<TResult> : AlgometryTest where TResult : AlgometryResult
     {
@@ -40,6 +40,15 @@ namespace LabBench.Core.Tests.Algometry
 
         public abstract List<Instruction> CreateProgram();
 
+        protected virtual AlgometerStopCriterion StopCriterion => AlgometerStopCriterion.PAIN_DETECTION_THRESHOLD;
+
+        /// <summary>
+        /// The stop conditions that end the test normally; any other one aborts it.
+        /// </summary>
+        protected virtual bool IsValidStopCondition(IAlgometerStatus status) =>
+            status.StopCondition == AlgometerStopCondition.IDENTICAL_PRESSURE ||
+            status.StopCondition == AlgometerStopCondition.PAIN_DETECTION_THRESHOLD;
+
         protected override void DoValidation(ValidationResultCollection result, Protocol protocol)
         {
             if (result == null)
@@ -62,8 +71,7 @@ namespace LabBench.Core.Tests.Algometry
                 pressureChannel2.SetStimulus(1, SecondCuff ? CreateProgram() : new List<Instruction>());
 
                 Algometer.Ping = true;
-                // The program runs to its end unless the subject presses the stop button.
-                Algometer.StartStimulation(AlgometerStopCriterion.PAIN_DETECTION_THRESHOLD, false);
+                Algometer.StartStimulation(StopCriterion, false);
                 // Updates are ignored until a NONE update arrives, so a stop condition left over
                 // from a previous run does not end this one.
                 initializing = true;
@@ -90,10 +98,9 @@ namespace LabBench.Core.Tests.Algometry
                         initializing = false;
                     }
                 }
-                else if ((status.StopCondition == AlgometerStopCondition.IDENTICAL_PRESSURE ||
-                          status.StopCondition == AlgometerStopCondition.PAIN_DETECTION_THRESHOLD) && !initializing)
+                else if (IsValidStopCondition(status) && !initializing)
                 {
-                    // The program ran to its end, or the subject stopped it.
+                    // The final sample is appended so that the thresholds read the stop point.
                     double P1 = PrimaryChannel == 1 ? status.FinalPressure[0] : status.FinalPressure[1];
                     double P2 = PrimaryChannel == 1 ? status.FinalPressure[1] : status.FinalPressure[0];
                     result.Add(P1, P2, status.FinalVasScore);
