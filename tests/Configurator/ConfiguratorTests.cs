@@ -81,6 +81,7 @@ namespace LabBench.Tests.Configurator
             Assert.Contains("Wrong password for user [ admin ]", output);
             Assert.Equal(1, code);
             Answer(0, "User added!", "pw\npw\n", "add", "-u", "ann", "-t", "1");
+            Check(1, "A user with username [ ann ] allready exists", "add", "-u", "ann", "-t", "1");
             Check(0, "from [ Investigator ] to [ Operator ]", "user", "-c", "-t", "0", "ann");
             Answer(0, "Password updated", "pw2\npw2\n", "user", "-p", "ann");
             Assert.Equal(0, Run("ann\npw2\n", "list", "-u", "ann").Code);

@@ -108,6 +108,7 @@ namespace LabBench.Configurator.Actions
                 {
                     Console.WriteLine("Failed to remove experiment:");
                     Console.WriteLine(e.Message);
+                    returnValue = 1;
                 }
 
             }

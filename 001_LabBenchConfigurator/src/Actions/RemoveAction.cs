@@ -45,9 +45,10 @@ namespace LabBench.Configurator.Actions
                     // Remove the license for the device
                     LocalStorage.LicenseProvider.Remove(record.Identity);
                 }
-                catch
+                catch (Exception e)
                 {
-                    Console.WriteLine("Error removing device [ {0} ]", Device);
+                    Console.WriteLine("Error removing device [ {0} ]: {1}", Device, e.Message);
+                    return 1;
                 }
             }
             else
@@ -109,6 +110,7 @@ namespace LabBench.Configurator.Actions
                 {
                         Console.WriteLine("Failed to remove experiment:");
                         Console.WriteLine(e.Message);
+                        returnValue = 1;
                 }
 
             }
