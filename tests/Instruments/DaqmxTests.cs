@@ -30,7 +30,7 @@ namespace LabBench.Tests.Instruments
         {
             var device = Factory().Parse("Dev1").Create();
             device.Initialize(new TestGeneratorSetup());
-            device.Initialize(new SweepSamplerSetup(1));
+            device.Initialize(new SweepSamplerSetup(2));
             device.StartInstrument();
             var sampler = (ISweepSampler)device;
             sampler.SampleRate = 10000;
@@ -43,6 +43,7 @@ namespace LabBench.Tests.Instruments
             device.StopInstrument();
             Assert.Equal(2.0, sampler.Sweep[0][40], 6); // 4 ms into the ramp: 4 mA, through 20 mA / 10 V
             Assert.Equal(50, sampler.Sweep[0].Length);
+            Assert.Equal(new[] { "A1", "A2" }, sampler.Channels.Select(c => c.ID));
         }
 
         [Fact]

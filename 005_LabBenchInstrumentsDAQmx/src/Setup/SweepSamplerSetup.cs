@@ -20,11 +20,11 @@ namespace LabBench.Instruments.DAQmx.Setup
         }
         Amplifier CreateAmplfier(int number)
         {
-            // All amplifiers share ID "A1"; only the name tells them apart.
+            // Amplifier j has ID "A(j+1)", so the first is "A1".
             var channel = new GenericAmplifier
             {
                 Name = $"Amplifier {number}",
-                ID = "A1",
+                ID = $"A{number + 1}",
                 MaximalOutputVoltage = 10
             };
             // Each amplifier offers gains of 1 and 10.
