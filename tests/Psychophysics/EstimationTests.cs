@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using LabBench.Psychophysics.Estimation.Psi;
 using LabBench.Psychophysics.Estimation.UpDown;
@@ -33,6 +34,8 @@ namespace LabBench.Tests.Psychophysics
                 intensity = method.Iterate(Observer(intensity));
 
             Assert.InRange(method.Estimate.Alpha, Threshold - 0.3, Threshold + 0.3);
+            // The observer is a step, so the slope is steep: near the grid's top of 10^1.5.
+            Assert.InRange(method.Estimate.Beta, 10.0, Math.Pow(10, 1.5));
         }
 
         [Fact]

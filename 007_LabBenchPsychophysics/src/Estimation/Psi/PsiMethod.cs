@@ -196,8 +196,8 @@ namespace LabBench.Psychophysics.Estimation.Psi
 		}
 
 		/// <summary>
-		/// Posterior mean of BetaRange values, so the result is on the log10 scale, not 10^Beta as
-		/// used in the table.
+		/// Posterior mean of BetaRange values, so the result is on the log10 scale; Estimate takes
+		/// 10^Beta, as the table does.
 		/// </summary>
 		private double EstimateBeta()
 		{
@@ -218,7 +218,7 @@ namespace LabBench.Psychophysics.Estimation.Psi
 			{
 				var function = this.Function.Clone();
 				function.Alpha = EstimateAlpha();
-				function.Beta = EstimateBeta();
+				function.Beta = Math.Pow(10.0d, EstimateBeta());
 				return function;
 			}
 		}		
