@@ -43,10 +43,7 @@ namespace LabBench.Storage
                 var entry = new LogEntry(time, level, str);
                 storage.Add(entry);
 
-                if (monitor != null)
-                {
-                    monitor.Add(time, level, str);
-                }
+                monitor?.Add(time, level, str);
             }
         }
     }

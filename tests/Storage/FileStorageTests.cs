@@ -1,4 +1,7 @@
+using System;
 using System.Collections.Generic;
+using System.Linq;
+using LabBench.Interface;
 using LabBench.Storage;
 using LabBench.Storage.FileSystem;
 using LabBench.Storage.Licensing;
@@ -39,6 +42,22 @@ namespace LabBench.Tests.Storage
             var storedSession = StorageDB.GetSessionStorage(stored).GetRecord("subject-1");
             Assert.True(storedSession.Completed);
             Assert.Equal("<session done='true'/>", StorageDB.GetSessionStorage(stored).GetSession(storedSession));
+
+            // A log entry made in a zone other than UTC reads back at the time it was logged.
+            var zone = Environment.GetEnvironmentVariable("TZ");
+            Environment.SetEnvironmentVariable("TZ", "Europe/Copenhagen");
+            TimeZoneInfo.ClearCachedData();
+            try
+            {
+                var time = new DateTime(2026, 6, 1, 12, 0, 0, DateTimeKind.Local);
+                StorageDB.GetLog(session).Add(new LogEntry(time, LogLevel.Status, "started"));
+                Assert.Equal(time.ToUniversalTime(), StorageDB.GetLog(storedSession).GetEntries().Single().Time.ToUniversalTime());
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("TZ", zone);
+                TimeZoneInfo.ClearCachedData();
+            }
         }
 
         [Fact]

@@ -70,10 +70,9 @@ namespace LabBench.Storage.FileSystem
 
             var record = new ExperimentRecord() { ID = id, Name = name };
 
-            // Order: record, session table, experiment, protocol, then assets, and the table is
-            // saved last. If a step throws, the table file is not updated, but files already
-            // written remain. A null asset dictionary is allowed.
-            Experiments.Add(record);
+            // Order: session table, experiment, protocol, then assets, and the record is added and
+            // the table saved last. If a step throws, neither the table nor its file is updated,
+            // but files already written remain. A null asset dictionary is allowed.
             SessionTable.Create(Storage, record);
             Storage.StoreString(id, "experiment", experiment);
             Storage.StoreString(id, "protocol", protocol);
@@ -85,6 +84,7 @@ namespace LabBench.Storage.FileSystem
                 }
             }
 
+            Experiments.Add(record);
             Save();
 
             return record;

@@ -39,8 +39,8 @@ namespace LabBench.Storage.FileSystem
                         try
                         {
                             // Times are written in UTC with the invariant culture, and they are
-                            // read back with the same culture.
-                            var time = Convert.ToDateTime(splits[0], CultureInfo.InvariantCulture);
+                            // read back with the same culture as UTC, then given in local time.
+                            var time = DateTime.Parse(splits[0], CultureInfo.InvariantCulture, DateTimeStyles.AssumeUniversal);
                             var lev = (LabBench.Interface.LogLevel) Enum.Parse(typeof(LabBench.Interface.LogLevel), splits[1]);
                             var msg = splits[2].Base64Decode();
 
@@ -149,7 +149,7 @@ namespace LabBench.Storage.FileSystem
         {
             // Normalising to UTC keeps the stored times comparable across time zone changes on the
             // machine.
-            var time = entry.Time.ToUniversalTime().ToString(CultureInfo.InvariantCulture);
+            var time = entry.Time.ToUniversalTime().ToString("o", CultureInfo.InvariantCulture);
 
             return string.Format("{0}|{1}|{2}", time, entry.Level, entry.Message.Base64Encode()) + Environment.NewLine;
         }

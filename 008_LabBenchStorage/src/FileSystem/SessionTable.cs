@@ -152,10 +152,10 @@ namespace LabBench.Storage.FileSystem
                 Number = Sessions.Count,
             };
 
-            // Session data is stored before the table is saved, so a saved table entry always
-            // points at data that was already written.
-            Sessions.Add(sess);
+            // Session data is stored before the entry is added and the table saved, so a table
+            // entry always points at data that was already written.
             Storage.StoreString(experiment.ID, sess.ID, session);
+            Sessions.Add(sess);
             Save();
 
             return sess;
