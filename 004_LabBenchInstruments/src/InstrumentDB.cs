@@ -82,8 +82,11 @@ namespace LabBench.Instruments
         {
             // Looks up an existing connection rather than allocating one. It returns the ID of the
             // first record matching both type and connection, or "N/A" when none matches.
-            return InstrumentRecords.Any(r => r.EquipmentType == equipmentType && r.Connection == connection) ? 
-                InstrumentRecords.First(r => r.EquipmentType == equipmentType && r.Connection == connection).ID : "N/A";
+            lock (lockObject)
+            {
+                return InstrumentRecords.Any(r => r.EquipmentType == equipmentType && r.Connection == connection) ? 
+                    InstrumentRecords.First(r => r.EquipmentType == equipmentType && r.Connection == connection).ID : "N/A";
+            }
         }
         /// <summary>
         /// The returned ID is not reserved. It stays free until a record carrying it is added.
@@ -153,21 +156,21 @@ namespace LabBench.Instruments
             if (record == null) throw new ArgumentNullException("record");
             if (string.IsNullOrEmpty(record.ID)) throw new ArgumentNullException("ID");
             if (string.IsNullOrEmpty(record.Connection)) throw new ArgumentNullException("Connection");
-            if (!Exists(record.ID))
+            lock(lockObject)
             {
-                lock(lockObject)
+                if (!Exists(record.ID))
                 {
                     InstrumentRecords.Add(record);
                     // Save writes the whole list to instruments.xml on each change, inside the
                     // lock so the file matches the list.
                     Save();
                 }
-            }
-            else
-            {
-                // IDs must be unique. A repeated ID is rejected and the list and file are left
-                // unchanged.
-                throw new InvalidOperationException("An instrument with ID = " + record.ID + " allready exists in the system");
+                else
+                {
+                    // IDs must be unique. A repeated ID is rejected and the list and file are left
+                    // unchanged.
+                    throw new InvalidOperationException("An instrument with ID = " + record.ID + " allready exists in the system");
+                }
             }
         }
         private void Save() => LocalStorage.SaveXML(DBFilename, this);
