@@ -480,8 +480,6 @@ namespace LabBench.Runner.ViewModel
                     return testList.Any(t => t.Test.ID == id);
                 }
 
-                // Counts against the protocol's test count, not the list, so the two differ when
-                // some tests got no view model.
                 return SelectedIndex < NumberOfTests - 1;
             }
         }
@@ -494,7 +492,7 @@ namespace LabBench.Runner.ViewModel
             set => SetProperty(ref _selectedIndex, value);
         }
 
-        private int NumberOfTests => Experiment.Protocol.Tests.Length;
+        private int NumberOfTests => Tests.Count;
 
         public Experiment Experiment { get; }
 

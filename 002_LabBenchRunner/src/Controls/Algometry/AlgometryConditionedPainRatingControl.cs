@@ -97,7 +97,9 @@ namespace LabBench.Runner.Controls.Algometry
                 {
                     // The plot image replaces the chart image directly, and a failure is only
                     // logged.
-                    chart.Image = this.plot.Render(false);
+                    var image = this.plot.Render(false);
+                    chart.Image?.Dispose();
+                    chart.Image = image;
                 }
                 catch (Exception ex)
                 {

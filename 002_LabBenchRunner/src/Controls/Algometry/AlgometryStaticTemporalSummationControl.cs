@@ -112,11 +112,12 @@ namespace LabBench.Runner.Controls.Algometry
                 try
                 {
                     var bitmap = new Bitmap(this.chart.Width, this.chart.Height);
-                    var first = this.forcePlot.Render(false);
-                    var second = this.vasPlot.Render(false);
+                    using var first = this.forcePlot.Render(false);
+                    using var second = this.vasPlot.Render(false);
                     bitmap.Insert(first, this.forcePosition);
                     bitmap.Insert(second, this.vasPosition);
 
+                    this.chart.Image?.Dispose();
                     this.chart.Image = bitmap;
                 }
                 catch (Exception ex)

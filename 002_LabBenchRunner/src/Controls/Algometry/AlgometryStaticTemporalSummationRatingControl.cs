@@ -96,7 +96,9 @@ namespace LabBench.Runner.Controls.Algometry
                 try
                 {
                     // If rendering throws, the previous image stays and the error is only logged.
-                    chart.Image = plot.Render();
+                    var image = plot.Render();
+                    chart.Image?.Dispose();
+                    chart.Image = image;
                 }
                 catch (Exception exception)
                 {

@@ -95,6 +95,7 @@ namespace LabBench.Runner.Controls.Algometry
                 try
                 {
                    var image = plot.Render();
+                    chart.Image?.Dispose();
                     chart.Image = image;
                 }
                 catch (Exception exception)

@@ -141,10 +141,11 @@ namespace LabBench.Runner.Controls.Algometry
                     // height makes this constructor throw; the error is logged and the old image
                     // stays.
                     Bitmap image = new Bitmap(chart.Width, chart.Height);
-                    Bitmap force = forcePlot.Render();
-                    Bitmap vas = vasPlot.Render();
+                    using Bitmap force = forcePlot.Render();
+                    using Bitmap vas = vasPlot.Render();
                     image.Insert(force, forcePosition);
                     image.Insert(vas, vasPosition);
+                    chart.Image?.Dispose();
                     chart.Image = image;
                 }
                 catch (Exception exception)

@@ -130,10 +130,11 @@ namespace LabBench.Runner.Controls.Algometry
                     // A zero-size chart makes this throw; the error is logged and the previous
                     // image stays.
                     System.Drawing.Bitmap image = new System.Drawing.Bitmap(chart.Width, chart.Height);
-                    System.Drawing.Bitmap force = forcePlot.Render();
-                    System.Drawing.Bitmap vas = vasPlot.Render();
+                    using System.Drawing.Bitmap force = forcePlot.Render();
+                    using System.Drawing.Bitmap vas = vasPlot.Render();
                     image.Insert(force, forcePosition);
                     image.Insert(vas, vasPosition);
+                    chart.Image?.Dispose();
                     chart.Image = image;
                 }
                 catch (Exception exception)

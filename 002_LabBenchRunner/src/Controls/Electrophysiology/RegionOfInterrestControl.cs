@@ -78,7 +78,9 @@ namespace LabBench.Runner.Controls.Electrophysiology
                 signalPlot.XLabel("Time [ms]");
             }
             signalPlot.Frame(right: false, top: false);
-            signalPicture.Image = signalPlot.Render();
+            var image = signalPlot.Render();
+            signalPicture.Image?.Dispose();
+            signalPicture.Image = image;
         }
 
         private void RenderROI()
@@ -99,7 +101,9 @@ namespace LabBench.Runner.Controls.Electrophysiology
                 }
             }
             roiPlot.Frame(right: false, top: false);
-            roiPicture.Image = roiPlot.Render();
+            var image = roiPlot.Render();
+            roiPicture.Image?.Dispose();
+            roiPicture.Image = image;
         }
 
         private void StimulateBtn_Click(object sender, EventArgs e) => model.Stimulate();
@@ -129,7 +133,9 @@ namespace LabBench.Runner.Controls.Electrophysiology
             if (plot != null)
             {
                 plot.Resize(box.Width, box.Height);
-                box.Image = plot.Render();
+                var image = plot.Render();
+                box.Image?.Dispose();
+                box.Image = image;
             }
         }
 

@@ -56,7 +56,9 @@ namespace LabBench.Runner.Controls.Electrophysiology
                     Color.FromArgb(32, 0, 255, 0));
             }
             signalPlot.Frame(right: false, top: false);
-            signalPicture.Image = signalPlot.Render();
+            var image = signalPlot.Render();
+            signalPicture.Image?.Dispose();
+            signalPicture.Image = image;
         }
 
         private void RenderSR()
@@ -79,7 +81,9 @@ namespace LabBench.Runner.Controls.Electrophysiology
                 srPlot.YLabel("Response []");
             }
             srPlot.Frame(right: false, top: false);
-            srPicture.Image = srPlot.Render();
+            var image = srPlot.Render();
+            srPicture.Image?.Dispose();
+            srPicture.Image = image;
         }
 
         private void SignalPicture_SizeChanged(object sender, EventArgs e) => ResizeChart(signalPlot, signalPicture);
@@ -94,7 +98,9 @@ namespace LabBench.Runner.Controls.Electrophysiology
             if (plot != null)
             {
                 plot.Resize(box.Width, box.Height);
-                box.Image = plot.Render();
+                var image = plot.Render();
+                box.Image?.Dispose();
+                box.Image = image;
             }
         }
     }

@@ -58,7 +58,9 @@ namespace LabBench.Runner.Controls.Psychophysics
             plot.Legend(true, Alignment.UpperLeft);
             plot.Frame(right: false, top: false);
             plot.Resize(Math.Max(1, chart.Width), Math.Max(1, chart.Height));
-            chart.Image = plot.Render();
+            var image = plot.Render();
+            chart.Image?.Dispose();
+            chart.Image = image;
         }
     }
 }

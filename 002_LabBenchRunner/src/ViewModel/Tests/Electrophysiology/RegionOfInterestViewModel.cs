@@ -337,6 +337,7 @@ namespace LabBench.Runner.ViewModel.Tests.Electrophysiology
 				Intensity = Current.Intensity;
 
 				UpdateResults(result);
+				UpdateROIDescription(result);
 				UpdateAnalysisDescription(result);
 				ThresholdRatio = Current.CurrentThresholdRatio;
 			}
