@@ -96,7 +96,7 @@ namespace LabBench.Core
       [XmlArrayItem(ElementName = "algometry-temporal-summation", Type = typeof(AlgometryTemporalSummationTest))]
       [XmlArrayItem(ElementName = "algometry-static-temporal-summation", Type = typeof(AlgometryStaticTemporalSummationTest))]
       [XmlArrayItem(ElementName = "algometry-stimulus-rating", Type = typeof(AlgometryStimulusRatingTest))]
-      [XmlArrayItem(ElementName = "algometry-conditioned-pain-modulation-rating", Type = typeof(AlgometryConditionedPainRatingTest))]
+      [XmlArrayItem(ElementName = "algometry-conditioned-pain-rating", Type = typeof(AlgometryConditionedPainRatingTest))]
       [XmlArrayItem(ElementName = "algometry-static-temporal-summation-rating", Type = typeof(AlgometryStaticTemporalSummationRatingTest))]
       [XmlArrayItem(ElementName = "algometry-arbitrary-temporal-summation", Type = typeof(AlgometryArbitraryTemporalSummationTest))]
       [XmlArrayItem(ElementName = "psychophysics-threshold-estimation", Type = typeof(ThresholdEstimationTest))]

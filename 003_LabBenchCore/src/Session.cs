@@ -138,7 +138,7 @@ namespace LabBench.Core
          }
       }
 
-      private Result oldResult;
+      private readonly Dictionary<string, Result> oldResults = new Dictionary<string, Result>();
 
       /// <summary>
       /// Initializes the specified test
@@ -152,9 +152,8 @@ namespace LabBench.Core
          // every test in the protocol.
          if (this.Results.Lookup<Result>(test.ID) == null) throw new ArgumentException("Test [ " + test.ID + " ] was not found in the session");
 
-         // The previous result is kept so Discard can restore it; if the lookup returned null the
-         // last kept result would stay.
-         this.oldResult = this.Results.Lookup<Result>(test.ID) ?? this.oldResult;
+         // The previous result is kept per test so Discard can restore it.
+         this.oldResults[test.ID] = this.Results.Lookup<Result>(test.ID);
 
          var result    = test.CreateResult();
          test.CollectInstruments(result);
@@ -202,7 +201,7 @@ namespace LabBench.Core
 
          // With nothing saved to restore, discarding starts a fresh run, which also advances the
          // test's iteration again.
-         if(this.oldResult == null)
+         if(!this.oldResults.TryGetValue(test.ID, out Result oldResult))
          {
             this.Initialize(test);
          }
@@ -211,9 +210,9 @@ namespace LabBench.Core
             int index = this.Results.GetIndex(test.ID);
             // The restored result is also pushed into the test context so scripts see the previous
             // data again.
-            this.Results[index] = this.oldResult;
+            this.Results[index] = oldResult;
 
-            TestContext.Update(this.oldResult);
+            TestContext.Update(oldResult);
          }
       }
 

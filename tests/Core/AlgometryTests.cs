@@ -51,7 +51,7 @@ namespace LabBench.Tests.Core
         [Fact]
         public void ConditionedPainRatingMarksThresholdsWithTheButton()
         {
-            var test = Cuff<AlgometryConditionedPainRatingTest>($"<algometry-conditioned-pain-modulation-rating ID='T' name='T' {Conditioning} measurement='BOTH'/>");
+            var test = Cuff<AlgometryConditionedPainRatingTest>($"<algometry-conditioned-pain-rating ID='T' name='T' {Conditioning} measurement='BOTH'/>");
 
             var result = CoreFixture.RunCuff<AlgometryConditionedPainRatingResult>(test, s => 0, 8, 16);
 

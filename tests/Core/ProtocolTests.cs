@@ -1,4 +1,7 @@
+using System;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using LabBench.Core;
 using LabBench.Core.Tests.Meta.Survey;
 using LabBench.Core.Tests.Meta.Survey.Questions;
@@ -89,6 +92,48 @@ namespace LabBench.Tests.Core
 
             Assert.Equal("note", tests[1].Current.ID);
             Assert.Equal("S001 is 30 of 10.0", tests[1].Current.Title);
+        }
+
+        [Fact]
+        public void ASetupWithAnLioBoxWithoutStimulatorFailsValidation()
+        {
+            var experiment = ("<experiment id='x' name='X' protocol='survey@labbench.io'><experimental-setup><devices><lio id='l'><stimulators/></lio></devices>" +
+                "<device-mapping/></experimental-setup></experiment>").ToObject<Experiment>();
+            var results = new ValidationResultCollection();
+
+            Assert.False(experiment.Setup.Validate(results));
+            Assert.Contains(results, r => r.Message.EndsWith("No stimulators has been defined for the LIO device"));
+        }
+
+        [Fact]
+        public void ADiscardedTestGetsBackItsOwnResult()
+        {
+            var session = CoreFixture.Open("<protocol id='p' name='P'><tests><meta-survey ID='A' name='A'><content/></meta-survey>" +
+                "<meta-survey ID='B' name='B'><content/></meta-survey></tests></protocol>", out var experiment);
+            var tests = experiment.Protocol.Tests;
+
+            session.Initialize(tests[0]);
+            session.Initialize(tests[1]);
+            session.Discard(tests[0]);
+
+            Assert.IsType<NullResult>(session["A"]);
+            Assert.IsType<SurveyResult>(session["B"]);
+        }
+
+        [Fact]
+        public void ADateAnswerReadsBackUnderAnyCulture()
+        {
+            var survey = CoreFixture.OpenTest<SurveyTest>("<meta-survey ID='S' name='S'><content><time id='d' title='D' instruction='?'/></content></meta-survey>", "");
+            var culture = Thread.CurrentThread.CurrentCulture;
+            survey.Start();
+            var question = (DateTimeQuestion)survey.Current;
+            question.SetAnswer(new DateTime(2024, 5, 6, 10, 30, 0));
+            try
+            {
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("th-TH");
+                Assert.Equal(new DateTime(2024, 5, 6, 10, 30, 0), question.GetAnswer());
+            }
+            finally { Thread.CurrentThread.CurrentCulture = culture; }
         }
     }
 }

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using LabBench.Core;
+using LabBench.Core.Data;
 using LabBench.Core.Tests.ElectroPhysiology.RegionOfInterest;
 using LabBench.Core.Tests.ElectroPhysiology.StimulusResponse;
 using LabBench.Core.Tests.Psychophysics.ColdPresser;
@@ -65,6 +67,14 @@ namespace LabBench.Tests.Core
             Assert.All(estimate.DataPoints, p => Assert.Equal(p.Intensity > 4.5, p.Response));
             if (test.SampleResponses)
                 Assert.All(estimate.DataPoints, p => Assert.Equal(p.Intensity / 2, p.Sweep.Channels[0].Max, 2));
+            test.Accept();
+            Assert.Equal(ResponseAlgorithm.ResponseState.STOPPED, test.Response.State);
+        }
+
+        [Fact]
+        public void EqualPointsHashAlike()
+        {
+            Assert.Single(new HashSet<Point> { new Point(1, 2, PointStatus.ACTIVE), new Point(1, 2, PointStatus.ACTIVE) });
         }
 
         [Fact]

@@ -48,7 +48,7 @@ namespace LabBench.Tests.Runner
         [Theory]
         [InlineData(typeof(AlgometryStimulusRatingTest), "<algometry-stimulus-rating ID='T' name='T' primary-cuff='1' pressure-limit='100' delta-pressure='50' measurement='BOTH'/>", 8, 16)]
         [InlineData(typeof(AlgometryConditionedPainTest), "<algometry-conditioned-pain-modulation ID='T' name='T' " + Conditioning + " vas-pdt='1.2' stop-mode='MECHANICAL_PAIN_THRESHOLD'/>")]
-        [InlineData(typeof(AlgometryConditionedPainRatingTest), "<algometry-conditioned-pain-modulation-rating ID='T' name='T' " + Conditioning + " measurement='BOTH'/>", 8, 16)]
+        [InlineData(typeof(AlgometryConditionedPainRatingTest), "<algometry-conditioned-pain-rating ID='T' name='T' " + Conditioning + " measurement='BOTH'/>", 8, 16)]
         [InlineData(typeof(AlgometryStaticTemporalSummationRatingTest), "<algometry-static-temporal-summation-rating ID='T' name='T' primary-cuff='1' pressure-stimulate='30' stimulus-duration='2' measurement='BOTH'/>", 10, 20)]
         [InlineData(typeof(AlgometryStimulusResponseTest), "<algometry-stimulus-response ID='T' name='T' primary-cuff='1' pressure-limit='100' delta-pressure='50' vas-pdt='1.2' stop-mode='MECHANICAL_PAIN_THRESHOLD'/>")]
         [InlineData(typeof(AlgometryTemporalSummationTest), "<algometry-temporal-summation ID='T' name='T' primary-cuff='1' pressure-stimulate='30' t-on='0.2' t-off='0.2' number-of-stimuli='3'/>")]

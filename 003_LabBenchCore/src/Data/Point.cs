@@ -34,9 +34,9 @@ namespace LabBench.Core.Data
 		/// </summary>
 		public PointStatus Status { get; }
 
-		//Hash code to reference point by hash - since we can not 
-		// modify status of an existing point (and thus change its hash, since it is immutable)
-		private readonly int _hashCode = Guid.NewGuid().GetHashCode();
+		//Hash code to reference point by hash - taken once from the coordinates and status, since we
+		// can not modify status of an existing point (and thus change its hash, since it is immutable)
+		private readonly int _hashCode;
 
 		/// <summary>
 		/// Construct a new point
@@ -49,6 +49,7 @@ namespace LabBench.Core.Data
 			X = x;
 			Y = y;
 			Status = status;
+			_hashCode = Tuple.Create(x, y, status).GetHashCode();
 		}
 
 		/// <summary>

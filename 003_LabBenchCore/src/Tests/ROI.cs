@@ -88,11 +88,10 @@ namespace LabBench.Core.Tests
 				window = window < 1 ? 1 : window;
 
 				double startValue = values.Take(window).ToArray().Mean();
-				// The end window starts one sample before the last window, so it stops one sample
-				// short of the final point.
-				double endValue = values.Skip(count - window - 1).Take(window).ToArray().Mean();
+				// The end window holds the last window samples, up to the final point.
+				double endValue = values.Skip(count - window).Take(window).ToArray().Mean();
 				double startTime = times.Take(window).ToArray().Mean();
-				double endTime = times.Skip(count - window - 1).Take(window).ToArray().Mean();
+				double endTime = times.Skip(count - window).Take(window).ToArray().Mean();
 
 				// A straight line is drawn through the mean points of the start and end windows
 				// and then subtracted from every point. If both windows have the same mean time
@@ -104,6 +103,7 @@ namespace LabBench.Core.Tests
 				{
 					point.DetrendedValue = point.Value - (slope * point.Time + intercept);
 				}
+				response.Detrended = true;
 			}
 
 			response.Value = CalculateResponse(response);

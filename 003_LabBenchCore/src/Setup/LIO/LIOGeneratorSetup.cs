@@ -18,10 +18,10 @@ namespace LabBench.Core.Setup.LIO
         {
             get
             {
-                // The list is rebuilt on every read and always has exactly one entry, which is
-                // null when no stimulator is set.
+                // The list is rebuilt on every read and holds the stimulator, or is empty when no
+                // stimulator is set.
                 var v = new List<Stimulator>();
-                v.Add(Stimulator);
+                if (Stimulator != null) v.Add(Stimulator);
                 return v;
             }
         }
@@ -36,8 +36,7 @@ namespace LabBench.Core.Setup.LIO
         public bool Validate(ValidationResultCollection validator)
         {
             validator.Enter("LabBenchIO Setup");
-            // Stimulators never returns null or an empty list, so both checks pass even when no
-            // stimulator element was given.
+            // Stimulators never returns null; it is empty when no stimulator element was given.
             if (Stimulators == null)
             {
                 validator.Error(LabBenchErrorGroups.LabBenchIOErrors, LabBenchIOErrors.NoStimulatorsDefined, "No stimulators has been defined for the LIO device");

@@ -33,8 +33,8 @@ namespace LabBench.Core.Setup.LIO
 			// Called by GetAttachedEquipment, so a missing generator aborts listing equipment for
 			// the whole setup.
 			if (Generator == null) throw new InvalidOperationException("Setup is null");
-			// The stimulator is added as is, which puts null in the list when none is defined.
-			return new List<Equipment>() { Generator.Stimulator };
+			// The list is empty when no stimulator is defined.
+			return new List<Equipment>(Generator.Stimulators);
 		}
 		/// <summary>
 		/// Validate the LIO setup

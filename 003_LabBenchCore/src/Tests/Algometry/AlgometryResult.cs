@@ -105,7 +105,8 @@ namespace LabBench.Core.Tests.Algometry
         /// <summary>
         /// This interpolates the stimulating pressure linearly between the lower point of the first
         /// bracketing pair and the upper point of the last one. For example, VAS 3 at 20 and VAS 5
-        /// at 30 give 25 for score 4. It returns -1 when the score is not bracketed.
+        /// at 30 give 25 for score 4. Two points rated at the score itself give the pressure of
+        /// the upper one. It returns -1 when the score is not bracketed.
         /// </summary>
         public double GetPressureFromPerception(double score)
         {
@@ -121,7 +122,7 @@ namespace LabBench.Core.Tests.Algometry
                 double x2 = DataPoints[index2].VAS;
                 double y2 = DataPoints[index2].Stimulating;
 
-                double a = (y1 - y2) / (x1 - x2);
+                double a = x1 != x2 ? (y1 - y2) / (x1 - x2) : 0;
                 double b = y1 - a * x1;
 
 

@@ -13,13 +13,13 @@ namespace LabBench.Core.Tests.Algometry.ConditionedPain
   public class AlgometryConditionedPainResult : AlgometryResult
   {
     [XmlIgnore]
-    public double PTT { get => DataPoints.Count > 0 ? DataPoints[DataPoints.Count - 1].Stimulating : -1; }
+    public double PTT { get => DataPoints.Count > 0 ? DataPoints[DataPoints.Count - 1].Stimulating : double.NaN; }
 
     [XmlIgnore]
-    public double PTL { get => DataPoints.Count > 0 ? DataPoints[DataPoints.Count - 1].VAS : -1; }
+    public double PTL { get => DataPoints.Count > 0 ? DataPoints[DataPoints.Count - 1].VAS : double.NaN; }
 
     [XmlIgnore]
-    public double PDT { get => FindIndexDownwards(VASPainDetectionThreshold, out int index) ? DataPoints[index].Stimulating : -1; }
+    public double PDT { get => FindIndexDownwards(VASPainDetectionThreshold, out int index) ? DataPoints[index].Stimulating : double.NaN; }
 
     [XmlAttribute("vas-pdt")]
     public double VASPainDetectionThreshold { get; set; }
@@ -56,8 +56,7 @@ namespace LabBench.Core.Tests.Algometry.ConditionedPain
       data.Add(new DataVector(nameof(VAS), VAS));
       data.Add(new DataNumber("VAS_PDT", VASPainDetectionThreshold));
       data.Add(new DataNumber(nameof(PrimaryChannel), PrimaryChannel));
-      // The getters return -1 rather than NaN when there is no value, so in practice these entries
-      // are always added.
+      // The getters return NaN when there is no value, and that entry is left out.
       if (!double.IsNaN(PDT))
         data.Add(new DataNumber(nameof(PDT), PDT));
       if (!double.IsNaN(PTL))

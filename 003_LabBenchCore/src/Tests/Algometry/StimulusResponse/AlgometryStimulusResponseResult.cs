@@ -18,11 +18,11 @@ namespace LabBench.Core.Tests.Algometry.StimulusResponse
         {
             get
             {
-                // PTT is the stimulating pressure of the last data point. It is -1 when no points
+                // PTT is the stimulating pressure of the last data point. It is NaN when no points
                 // have been recorded.
                 if (DataPoints.Count > 0)
                     return DataPoints[DataPoints.Count - 1].Stimulating;
-                return -1;
+                return double.NaN;
             }
         }
 
@@ -31,11 +31,11 @@ namespace LabBench.Core.Tests.Algometry.StimulusResponse
         {
             get
             {
-                // PTL is the VAS rating at the last data point. It is -1 when no points have been
+                // PTL is the VAS rating at the last data point. It is NaN when no points have been
                 // recorded.
                 if (DataPoints.Count > 0)
                     return DataPoints[DataPoints.Count - 1].VAS;
-                return -1;
+                return double.NaN;
             }
         }
 
@@ -46,10 +46,10 @@ namespace LabBench.Core.Tests.Algometry.StimulusResponse
             {
                 int index;
                 // PDT is the stimulating pressure at the index found for
-                // VASPainDetectionThreshold. It is -1 when no index is found.
+                // VASPainDetectionThreshold. It is NaN when no index is found.
                 if (FindIndexDownwards(VASPainDetectionThreshold, out index))
                     return DataPoints[index].Stimulating;
-                return -1;
+                return double.NaN;
             }
         }
 

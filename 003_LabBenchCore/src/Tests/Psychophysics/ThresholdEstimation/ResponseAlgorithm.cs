@@ -196,6 +196,8 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
             {
                 sampler.StopSampling();
             }
+            DoStop();
+            State = ResponseState.STOPPED;
         }
 
         protected virtual void DoStop() { }

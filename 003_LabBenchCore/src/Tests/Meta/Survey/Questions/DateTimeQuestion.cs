@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Xml.Serialization;
 using LabBench.Interface;
 using LabBench.Interface.Validation;
@@ -30,9 +31,8 @@ namespace LabBench.Core.Tests.Meta.Survey.Questions
                 var answer = Result.GetAnswer(ID) as DateTimeAnswer;
                 if (answer != null)
                 {
-                    // Parses with the current culture, while the string was written with the
-                    // invariant culture.
-                    return DateTime.Parse(answer.TimeString);
+                    // Parses with the invariant culture that the string was written with.
+                    return DateTime.Parse(answer.TimeString, CultureInfo.InvariantCulture);
                 }
             }
             return DateTime.Now;

@@ -191,9 +191,8 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.ResponseTasks
         public Bitmap CreateResponseScreen()
         {
             Bitmap image = new Bitmap(DisplayWidth, DisplayHeight);
-            // The Graphics object is never disposed; the bitmap returned is owned by the caller.
-            Graphics g = Graphics.FromImage(image);
-
+            // The bitmap returned is owned by the caller.
+            using (Graphics g = Graphics.FromImage(image))
             using (Font font = new Font("Arial", 16))
             using (SolidBrush fontbrush = new SolidBrush(Color.Black))
             using (StringFormat format = new StringFormat())
