@@ -1,5 +1,5 @@
 // Stand-in for AForge.NET's AForge.Controls, which is not served on NuGet here; written from its
-// callers in 002_LabBenchRunner (BarcodeScannerDialog and two control designers). PictureBox is the
+// callers in LabBench.Runner (BarcodeScannerDialog and two control designers). PictureBox is the
 // Windows Forms one; VideoSourcePlayer shows the latest frame of its video source.
 using System;
 using System.Drawing;

@@ -1,5 +1,5 @@
 // Stand-in for AForge.NET's AForge.Video and AForge.Video.DirectShow, which are not served on NuGet
-// here; written from its caller, 002_LabBenchRunner's BarcodeScannerDialog. There is no DirectShow:
+// here; written from its caller, LabBench.Runner's BarcodeScannerDialog. There is no DirectShow:
 // when the environment variable LABBENCH_CAMERA_IMAGE names a picture file, the device list holds
 // one simulated camera, whose video is that picture, sent as a new frame every 100 ms.
 using System;

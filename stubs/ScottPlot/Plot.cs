@@ -1,5 +1,5 @@
 // Stand-in for ScottPlot 4 (Plot), which is not served on NuGet here; written from its callers in
-// 002_LabBenchRunner (the algometry and electrophysiology controls), holding only the members they
+// LabBench.Runner (the algometry and electrophysiology controls), holding only the members they
 // call. It draws the plotted series into a bitmap with System.Drawing: title, axis labels, tick
 // labels, grid, frame, legend, and the series clipped to the axis limits.
 using System;

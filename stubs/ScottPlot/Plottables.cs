@@ -1,5 +1,5 @@
 // Stand-in for ScottPlot 4 (the ScottPlot.Plottable types), which is not served on NuGet here;
-// written from its callers in 002_LabBenchRunner. Each series draws itself within the plot's data
+// written from its callers in LabBench.Runner. Each series draws itself within the plot's data
 // area; the Runner sets only Text.Alignment and SignalPlot's OffsetX, Color and MarkerSize.
 using System;
 using System.Collections.Generic;
