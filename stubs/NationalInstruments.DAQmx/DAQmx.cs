@@ -1,5 +1,5 @@
 // Stand-in for the NI-DAQmx .NET driver library (NationalInstruments.DAQmx), written from its callers
-// in 005_LabBenchInstrumentsDAQmx: only the members they call. It simulates the boards:
+// in LabBench.Instruments.DAQmx: only the members they call. It simulates the boards:
 // - Devices: LABBENCH_DAQMX_DEVICES, read when first used, lists "Name[:ProductType[:SerialNumber]]"
 //   separated by ';' (unset: "Dev1:USB-6361"); without a serial (or 0) a device IsSimulated.
 // - Analog output: starting a task generates the samples written to it; the device keeps, per ao
