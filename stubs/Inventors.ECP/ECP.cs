@@ -1,5 +1,5 @@
 // Stand-in for the Inventors.ECP device communication library, written from its caller in
-// 006_LabBenchInstrumentsDISPLAY (Functions/UploadImage.cs): only the members it calls. A device
+// LabBench.Instruments.DISPLAY (Functions/UploadImage.cs): only the members it calls. A device
 // function carries its request as a packet that really holds the bytes put into it; nothing is sent
 // over a wire, the simulated device reads the function it is given.
 using System;
