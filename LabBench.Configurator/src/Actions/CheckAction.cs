@@ -39,7 +39,7 @@ namespace LabBench.Configurator.Actions
         public string Protocol { get; set; }
 
         /// <summary>
-        /// Holds one instrument's row on the console so it can be redrawn in place; row is how wide
+        /// Holds one instrument's row on the console so it can be redrawn in place; width is how wide
         /// the last drawing was.
         /// </summary>
         private class InstrumentInfo
@@ -47,7 +47,7 @@ namespace LabBench.Configurator.Actions
             private readonly InstrumentRecord instrument;
             private readonly int line;
 
-            private int row = 0;
+            private int width = 0;
 
             public InstrumentInfo(InstrumentRecord instrument, int line)
             {
@@ -62,7 +62,7 @@ namespace LabBench.Configurator.Actions
             public void Delete()
             {
                 Console.SetCursorPosition(0, line);
-                for (int i = 0; i < row; ++i)
+                for (int i = 0; i < width; ++i)
                     Console.Write(" ");
             }
 
@@ -73,7 +73,7 @@ namespace LabBench.Configurator.Actions
                 
                 Console.Write(deviceFmtStr, instrument.ID, instrument.Connection, instrument.Error, instrument.Ready, instrument.Advice);
                 // Remembers the end column so the next Delete knows how far to blank.
-                this.row = Console.CursorLeft;
+                this.width = Console.CursorLeft;
             }
         }
 
