@@ -169,10 +169,10 @@ namespace LabBench.Configurator.Actions
             if (!File.Exists(experimentPath))
                 throw new InvalidOperationException("Experiment file [ " + experimentPath + " ] does not exists");
 
-            var json = File.ReadAllText(experimentPath);
+            var xml = File.ReadAllText(experimentPath);
 
             // deserialize the experiment
-            var experiment = json.ToObject<Experiment>();
+            var experiment = xml.ToObject<Experiment>();
 
             if (experiment != null)
             {
@@ -218,7 +218,7 @@ namespace LabBench.Configurator.Actions
 
                         // add all experiment data to the database
                         Console.Write("Adding protocol [ " + experiment.ID + " ] ... ");
-                        StorageDB.Experiments.Add(id, experiment.Name, json, protocol, assets);
+                        StorageDB.Experiments.Add(id, experiment.Name, xml, protocol, assets);
                         Console.WriteLine("completed!");
 
                         // add the experiment to the owner
