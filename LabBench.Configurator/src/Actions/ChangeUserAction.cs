@@ -34,7 +34,7 @@ namespace LabBench.Configurator.Actions
             if (AccessControl.Enabled)
             {
                 // retrieving the user to be changed
-                var oldUser = AccessControl.GetUserRecord(ID);
+                var subject = AccessControl.GetUserRecord(ID);
 
                 var type = ParseUserType(UserTypeValue);
                 
@@ -42,15 +42,15 @@ namespace LabBench.Configurator.Actions
                 if (user.UserType != UserType.Administrator)
                     throw new InvalidOperationException("You must be an administrator to change the type of a user");
 
-                if (oldUser.Name == user.Name)
+                if (subject.Name == user.Name)
                     throw new InvalidOperationException("You cannot change the type of your own account");
 
                 // The old type is kept only so the message can show both the old and the new type.
-                var userType = oldUser.UserType;
+                var oldType = subject.UserType;
 
-                oldUser.SetType(type);
+                subject.SetType(type);
 
-                Console.WriteLine(string.Format("Type of user account [ {0} ] changed from [ {1} ] to [ {2} ]", ID, userType, type));
+                Console.WriteLine(string.Format("Type of user account [ {0} ] changed from [ {1} ] to [ {2} ]", ID, oldType, type));
 
             }
             else
@@ -69,16 +69,16 @@ namespace LabBench.Configurator.Actions
             if (AccessControl.Enabled)
             {
                 // retrieving the user to be changed
-                var oldUser = AccessControl.GetUserRecord(ID);
+                var subject = AccessControl.GetUserRecord(ID);
 
                 // users can always change their own password
-                if (user.Name == oldUser.Name)
+                if (user.Name == subject.Name)
                 {
                     // If TrySetPassword fails, the password is left as it was and nothing is
                     // printed.
                     if (AccessControl.TrySetPassword(out string password))
                     {
-                        oldUser.SetPassword(password);
+                        subject.SetPassword(password);
 
                         Console.WriteLine();
                         Console.WriteLine("Password updated");
@@ -92,7 +92,7 @@ namespace LabBench.Configurator.Actions
 
                     if (AccessControl.TrySetPassword(out string password))
                     {
-                        oldUser.SetPassword(password);
+                        subject.SetPassword(password);
 
                         Console.WriteLine();
                         Console.WriteLine("Password updated");
