@@ -94,13 +94,13 @@ namespace LabBench.Configurator.Actions
                     if (AccessControl.Enabled)
                     {
                         Console.WriteLine("Removing experiment [ " + ExperimentID + " ] from all users that has access:");
-                        foreach (var xuser in StorageDB.Users.Users)
+                        foreach (var account in StorageDB.Users.Users)
                         {
 
-                            if (xuser.Access(ExperimentID))
+                            if (account.Access(ExperimentID))
                             {
-                                xuser.RemoveExperiment(ExperimentID);
-                                Console.WriteLine("   " + xuser.Name);
+                                account.RemoveExperiment(ExperimentID);
+                                Console.WriteLine("   " + account.Name);
                             }
                         }
                         Console.WriteLine("   completed!");
