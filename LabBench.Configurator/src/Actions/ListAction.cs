@@ -239,11 +239,11 @@ namespace LabBench.Configurator.Actions
 
                 try
                 {
-                    RepositoryRecord repository = LocalStorage.GetRepository(ID);
-                    ProtocolRepository box = repository.Instance;
+                    RepositoryRecord repositoryRecord = LocalStorage.GetRepository(ID);
+                    ProtocolRepository repository = repositoryRecord.Instance;
 
                     Console.WriteLine(format, "ID", "CATEGORY", "NAME");
-                    foreach (var item in box.Protocols)
+                    foreach (var item in repository.Protocols)
                     {
                         Console.WriteLine(format, item.ID, item.Category, item.Name);
                     }
