@@ -38,11 +38,11 @@ namespace LabBench.Configurator.Actions
             IExperimentRecord record = StorageDB.Experiments.GetRecord(ID);
 
             System.Console.Write($"Loading experiment ... ");
-            Experiment ex = Experiment.Load(record);
+            Experiment experiment = Experiment.Load(record);
             System.Console.WriteLine("completed");
 
             System.Console.Write($"Analysing experiment ... ");
-            ValidationResultCollection results = ex.ValidateInstalledExperiment();
+            ValidationResultCollection results = experiment.ValidateInstalledExperiment();
             System.Console.WriteLine("completed");
             System.Console.WriteLine();
 

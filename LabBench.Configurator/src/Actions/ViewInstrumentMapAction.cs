@@ -37,7 +37,7 @@ namespace LabBench.Configurator.Actions
                 IExperimentRecord record = StorageDB.Experiments.GetRecord(ID);
 
                 System.Console.Write($"Loading experiment ... ");
-                Experiment ex = Experiment.Load(record);
+                Experiment experiment = Experiment.Load(record);
                 System.Console.WriteLine("completed");
                 System.Console.WriteLine();
 
@@ -45,7 +45,7 @@ namespace LabBench.Configurator.Actions
                 System.Console.WriteLine();
                 // Printed only after loading finishes, so the "completed" line always comes before
                 // the map.
-                InstrumentViewer.Display(ex);
+                InstrumentViewer.Display(experiment);
             }
 
 
