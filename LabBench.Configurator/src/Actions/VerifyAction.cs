@@ -55,13 +55,13 @@ namespace LabBench.Configurator.Actions
                 // Stays true unless at least one issue has Error severity, so warnings alone still
                 // give a runnable conclusion.
                 bool executable = true;
-                foreach (ValidationResult rr in results)
+                foreach (ValidationResult issue in results)
                 {
                     // Issues are numbered from 1 in the order the collection yields them.
-                    System.Console.WriteLine(format, cnt, rr.ErrorCode, $"{rr.Severity}", rr.Message);
+                    System.Console.WriteLine(format, cnt, issue.ErrorCode, $"{issue.Severity}", issue.Message);
                     cnt++;
 
-                    if (rr.Severity == ResultSeverity.Error)
+                    if (issue.Severity == ResultSeverity.Error)
                     {
                         executable = false;
                     }
