@@ -28,8 +28,6 @@ namespace LabBench.Configurator.Actions
         public override int DoExecute(IUserRecord user)
         {
 
-            int result = 0;
-
             // An unknown ID prints nothing and still returns 0, so a caller cannot tell it apart
             // from a successful view by exit code.
             if (StorageDB.Experiments.Exists(ID))
@@ -49,7 +47,7 @@ namespace LabBench.Configurator.Actions
             }
 
 
-            return result;
+            return 0;
         }
     }
 }
