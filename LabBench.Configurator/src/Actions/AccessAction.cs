@@ -90,7 +90,6 @@ namespace LabBench.Configurator.Actions
             }
             else
             {
-                // The message is printed as it stands in the code.
                 Console.WriteLine("Access contorl is not enabled");
                 return 1;
             }
