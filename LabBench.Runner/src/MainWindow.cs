@@ -207,7 +207,7 @@ namespace LabBench.Runner
 
             if (model.DisplayInstructions)
             {
-                var start = new Button { Text = test.InstructionStartTest ?? "Start", Dock = DockStyle.Bottom, Height = 40 };
+                var start = new Button { Text = test.InstructionStartText ?? "Start", Dock = DockStyle.Bottom, Height = 40 };
                 start.Click += (s, e) => test.Start();
                 testView.Controls.Add(AssetView.Create(test.Instruction));
                 testView.Controls.Add(start);

@@ -40,7 +40,7 @@ namespace LabBench.Runner.ViewModel
 
         private string _instructionStartText = null;
 
-        public string InstructionStartTest
+        public string InstructionStartText
         {
             get => _instructionStartText;
             set => SetProperty(ref _instructionStartText, value);
@@ -73,7 +73,7 @@ namespace LabBench.Runner.ViewModel
                 Instruction = test.GetInstruction();
                 // Copied only when the test has instructions; otherwise it stays false.
                 InstructionsOverrideResults = test.InstructionsOverrrideResults;
-                InstructionStartTest = test.InstructionsStartButtonText;
+                InstructionStartText = test.InstructionsStartButtonText;
             }
         }
 
@@ -87,7 +87,7 @@ namespace LabBench.Runner.ViewModel
             if (Test.InstructionsEnabled)
             {
                 Instruction = Test.GetInstruction();
-                InstructionStartTest = Test.InstructionsStartButtonText;
+                InstructionStartText = Test.InstructionsStartButtonText;
             }
 
             DoFocus();
