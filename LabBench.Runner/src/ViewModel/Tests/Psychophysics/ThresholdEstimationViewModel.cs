@@ -30,7 +30,7 @@ namespace LabBench.Runner.ViewModel.Tests.Psychophysics
         /// Looks up a channel's series by channel ID; Series keeps the same objects in channel
         /// order for binding.
         /// </summary>
-        private readonly Dictionary<string, DataSeries> dbSeries = new Dictionary<string, DataSeries>();
+        private readonly Dictionary<string, DataSeries> seriesByChannel = new Dictionary<string, DataSeries>();
 
         private string activeChannel = "";
         public string ActiveChannel {
@@ -58,16 +58,16 @@ namespace LabBench.Runner.ViewModel.Tests.Psychophysics
             ThresholdEstimationTest t = Current;
 
             // Channels are read once at construction; channels added to the test later get no
-            // series and would fail the dbSeries lookup.
+            // series and would fail the seriesByChannel lookup.
             NumberOfChannels = t.Channels.Count;
 
-            foreach (var s in t.Channels)
+            foreach (var channel in t.Channels)
             {
-                DataSeries series = new DataSeries(s.Name);
+                DataSeries series = new DataSeries(channel.Name);
 
                 Series.Add(series);
                     // Dictionary.Add throws if two channels share an ID.
-                    dbSeries.Add(s.ID, series);
+                    seriesByChannel.Add(channel.ID, series);
                 
             }
         }
@@ -93,7 +93,7 @@ namespace LabBench.Runner.ViewModel.Tests.Psychophysics
                 // Each series is replaced from the stored estimate, so one entry per channel ID is
                 // required in the result.
                 t.Channels
-                    .ForEach((c) => dbSeries[c.ID].Replace(result.GetEstimate(c.ID).Points));
+                    .ForEach((c) => seriesByChannel[c.ID].Replace(result.GetEstimate(c.ID).Points));
             }
             else
             {
@@ -112,16 +112,16 @@ namespace LabBench.Runner.ViewModel.Tests.Psychophysics
                 // The status count uses the channel found by ActivateChannel index, while the test
                 // point comes from the estimate for ActiveID.
                 string id = t.Channels[t.ActivateChannel].ID;
-                ThresholdEstimate ens = result.GetEstimate(t.ActiveID);
+                ThresholdEstimate estimate = result.GetEstimate(t.ActiveID);
 
                 t.Channels
-                    .ForEach((c) => dbSeries[c.ID].Replace(result.GetEstimate(c.ID).Points));
+                    .ForEach((c) => seriesByChannel[c.ID].Replace(result.GetEstimate(c.ID).Points));
 
                 // A null test point keeps the previous one rather than clearing the marker
                 // mid-run.
-                if (ens.TestPoint != null)
+                if (estimate.TestPoint != null)
                 {
-                    TestPoint = ens.TestPoint;
+                    TestPoint = estimate.TestPoint;
                 }
 
                 Notify("Series");
@@ -164,7 +164,7 @@ namespace LabBench.Runner.ViewModel.Tests.Psychophysics
             {
                 
                 t.Channels
-                    .ForEach((c) => dbSeries[c.ID].Replace(result.GetEstimate(c.ID).Points));
+                    .ForEach((c) => seriesByChannel[c.ID].Replace(result.GetEstimate(c.ID).Points));
                 ChannelStatus = string.Format("Points: {0}", result.GetEstimate(t.ActiveID).DataPoints.Count);
             }
             // Refreshes curves from any stored result, then drops the marker because no stimulus
