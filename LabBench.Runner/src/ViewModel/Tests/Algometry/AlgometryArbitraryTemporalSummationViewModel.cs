@@ -45,15 +45,15 @@ namespace LabBench.Runner.ViewModel.Tests.Algometry
 			/// </summary>
 			private IList<double> CreateTime(int count)
 			{
-				List<double> r = new List<double>();
+				List<double> times = new List<double>();
 				var dt = 0.05;
 				double t = 0;
 				for (int i = 0; i < count; i++)
 				{
-					r.Add(t);
+					times.Add(t);
 					t += dt;
 				}
-				return r.AsReadOnly();
+				return times.AsReadOnly();
 			}
 
 			public IList<double> StimulationPressure { get; }
