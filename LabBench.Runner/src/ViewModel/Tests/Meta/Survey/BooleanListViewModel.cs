@@ -15,7 +15,7 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
             q?.SetAnswer(id,answer);
         }
 
-		public BooleanListViewModel(SurveyViewModel current, BooleanListQuestion question) : base(current, question)
+		public BooleanListViewModel(SurveyViewModel owner, BooleanListQuestion question) : base(owner, question)
         {
         }
     }

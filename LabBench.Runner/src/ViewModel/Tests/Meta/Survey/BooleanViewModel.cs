@@ -17,7 +17,7 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
             q.SetAnswer(answer);
         }
 
-		public BooleanViewModel(SurveyViewModel current, BooleanQuestion question) : base(current, question)
+		public BooleanViewModel(SurveyViewModel owner, BooleanQuestion question) : base(owner, question)
         {
         }
     }

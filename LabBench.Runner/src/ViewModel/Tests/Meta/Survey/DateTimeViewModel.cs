@@ -15,7 +15,7 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
         }
 
 
-		public DateTimeViewModel(SurveyViewModel current, DateTimeQuestion question) : base(current, question)
+		public DateTimeViewModel(SurveyViewModel owner, DateTimeQuestion question) : base(owner, question)
         {
         }
     }

@@ -13,7 +13,7 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
 		/// </summary>
 		public Asset Asset => GetQuestion<InstructionQuestion>()?.Instruction is { } instruction ? TestContext.Assets[instruction] : default;
 
-		public InstructionQuestionViewModel(SurveyViewModel current, InstructionQuestion question) : base(current, question)
+		public InstructionQuestionViewModel(SurveyViewModel owner, InstructionQuestion question) : base(owner, question)
         {
         }
     }

@@ -16,7 +16,7 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
             q?.SetAnswer(answer);
         }
 
-		public LikertViewModel(SurveyViewModel current, LikertQuestion question) : base(current, question)
+		public LikertViewModel(SurveyViewModel owner, LikertQuestion question) : base(owner, question)
         {
         }
     }

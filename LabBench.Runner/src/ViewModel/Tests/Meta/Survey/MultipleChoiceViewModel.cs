@@ -14,7 +14,7 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
 		/// </summary>
 		public IList<string> Choices => GetQuestion<MultipleChoiceQuestion>().Choices.Select(c=>c.Value).ToList().AsReadOnly();
 
-		public MultipleChoiceViewModel(SurveyViewModel current, MultipleChoiceQuestion question) : base(current, question)
+		public MultipleChoiceViewModel(SurveyViewModel owner, MultipleChoiceQuestion question) : base(owner, question)
         {
         }
     }

@@ -51,7 +51,7 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
                 Owner.Next();
         }
 
-		public NumericViewModel(SurveyViewModel current, NumericalQuestion question) : base(current, question)
+		public NumericViewModel(SurveyViewModel owner, NumericalQuestion question) : base(owner, question)
         {
         }
     }

@@ -35,7 +35,7 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
             }
         }
 
-		public SingleLineTextViewModel(SurveyViewModel current, TextQuestion question) : base(current, question)
+		public SingleLineTextViewModel(SurveyViewModel owner, TextQuestion question) : base(owner, question)
         {
         }
 
