@@ -83,9 +83,9 @@ namespace LabBench.Runner.ViewModel.Tests.Meta.Survey
                 return null;
             }
 
-            object o = Result[QuestionID];
+            object answer = Result[QuestionID];
 
-            Log.Debug(string.Format("### GetAnswer() => Question [ {0}] Type: {1} = {2}", QuestionID, o.GetType(), o.ToString()));
+            Log.Debug(string.Format("### GetAnswer() => Question [ {0}] Type: {1} = {2}", QuestionID, answer.GetType(), answer.ToString()));
             return Result[QuestionID];
         }
 
