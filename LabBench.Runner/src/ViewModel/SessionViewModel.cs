@@ -514,7 +514,6 @@ namespace LabBench.Runner.ViewModel
         /// </summary>
         private int GetTestIndex(string id)
         {
-            int index = -1;
             for (int i = 0; i < testList.Count; i++)
             {
                 if (testList[i].Test.ID == id)
@@ -523,7 +522,7 @@ namespace LabBench.Runner.ViewModel
                 }
             }
 
-            return index;
+            return -1;
         }
 
         public void StartSession()
