@@ -32,7 +32,7 @@ namespace LabBench.Runner.ViewModel
         /// Keyed by exact runtime type; a subclass of a registered test finds no entry, since
         /// lookup does not walk the inheritance chain.
         /// </summary>
-        private static readonly System.Collections.Generic.Dictionary<Type, ModelCreator> testCreators;
+        private static readonly Dictionary<Type, ModelCreator> testCreators;
 
         static ViewModelCreator()
         {

@@ -84,7 +84,7 @@ namespace LabBench.Runner.ViewModel.Tests.Algometry
 
 		public bool SecondCuff => Current.SecondCuff;
 
-		private AlgometryArbitraryTemporalSummationViewModel.AlgometryDataSet _data;
+		private AlgometryDataSet _data;
 
 		public double MaximalPressure
 		{

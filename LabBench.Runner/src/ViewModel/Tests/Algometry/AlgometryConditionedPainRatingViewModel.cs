@@ -143,7 +143,7 @@ namespace LabBench.Runner.ViewModel.Tests.Algometry
 			return result != null;
 		}
 
-		private AlgometryConditionedPainRatingViewModel.AlgometryDataSet _data;
+		private AlgometryDataSet _data;
 
 		protected override void DoFocus()
 		{

@@ -19,11 +19,11 @@ namespace LabBench.Runner.ViewModel.Tests.Psychophysics
             get; private set;
         }
 
-        private LabBench.Core.Tests.Psychophysics.ThresholdEstimation.ThresholdEstimationTest Current
+        private ThresholdEstimationTest Current
         {
             get
             {
-                return Convert<LabBench.Core.Tests.Psychophysics.ThresholdEstimation.ThresholdEstimationTest>();
+                return Convert<ThresholdEstimationTest>();
             }
         }
         /// <summary>
