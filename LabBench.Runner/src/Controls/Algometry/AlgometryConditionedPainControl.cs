@@ -75,19 +75,19 @@ namespace LabBench.Runner.Controls.Algometry
                 if (this.model.Data.PDT > 0)
                 {
                     this.forcePlot.AddHorizontalLine(this.model.Data.PDT, Color.Red, 1, LineStyle.Dash);
-                    Text param = this.forcePlot.AddText($"PDT ({this.model.Data.PDT:0.0}kPa)", 0, this.model.Data.PDT, size: 12, Color.Black);
+                    Text pdt = this.forcePlot.AddText($"PDT ({this.model.Data.PDT:0.0}kPa)", 0, this.model.Data.PDT, size: 12, Color.Black);
                     // Anchored by its lower-left corner at x = 0, the PDT label sits above its
                     // line at the left edge.
-                    param.Alignment = Alignment.LowerLeft;
+                    pdt.Alignment = Alignment.LowerLeft;
                 }
 
                 if (this.model.Data.PTT > 0)
                 {
                     this.forcePlot.AddHorizontalLine(this.model.Data.PTT, Color.Red, 1, LineStyle.Dash);
-                    Text param = this.forcePlot.AddText($"PTT ({this.model.Data.PTT:0.0}kPa)", this.model.MaximalTime, this.model.Data.PTT, size: 12, Color.Black);
+                    Text ptt = this.forcePlot.AddText($"PTT ({this.model.Data.PTT:0.0}kPa)", this.model.MaximalTime, this.model.Data.PTT, size: 12, Color.Black);
                     // Anchored by its upper-right corner at MaximalTime, the PTT label sits below
                     // its line at the right edge, clear of the PDT label.
-                    param.Alignment = Alignment.UpperRight;
+                    ptt.Alignment = Alignment.UpperRight;
                 }
                 
                 this.forcePlot.Legend(true, Alignment.UpperLeft);
@@ -113,8 +113,8 @@ namespace LabBench.Runner.Controls.Algometry
                 if (this.model.Data.VASPDT > 0)
                 {
                     this.vasPlot.AddHorizontalLine(this.model.Data.VASPDT, Color.Blue, 1, LineStyle.Dash);
-                    Text param = this.vasPlot.AddText($"VAS (PDT)", 0, this.model.Data.VASPDT, size: 12, Color.Black);
-                    param.Alignment = Alignment.LowerLeft;
+                    Text pdt = this.vasPlot.AddText($"VAS (PDT)", 0, this.model.Data.VASPDT, size: 12, Color.Black);
+                    pdt.Alignment = Alignment.LowerLeft;
                 }
 
                 // The range 0–10 matches the rating scale in cm. Fixed limits keep the axes from

@@ -67,17 +67,17 @@ namespace LabBench.Runner.Controls.Algometry
                 if (this.model.Data.PDT > 0)
                 {
                     this.plot.AddHorizontalLine(this.model.Data.PDT, Color.Red, 1, LineStyle.Dash);
-                    ScottPlot.Plottable.Text param = this.plot.AddText($"PDT ({this.model.Data.PDT:0.0}kPa)", 0, this.model.Data.PDT, size: 12, Color.Black);
+                    ScottPlot.Plottable.Text pdt = this.plot.AddText($"PDT ({this.model.Data.PDT:0.0}kPa)", 0, this.model.Data.PDT, size: 12, Color.Black);
                     // A lower-left anchor at x = 0 puts the PDT label above its line at the left
                     // edge. The PTT label below hangs under its line at the right edge.
-                    param.Alignment = Alignment.LowerLeft;
+                    pdt.Alignment = Alignment.LowerLeft;
                 }
 
                 if (this.model.Data.PTT > 0)
                 {
                     this.plot.AddHorizontalLine(this.model.Data.PTT, Color.Red, 1, LineStyle.Dash);
-                    ScottPlot.Plottable.Text param = this.plot.AddText($"PTT ({this.model.Data.PTT:0.0}kPa)", this.model.MaximalTime, this.model.Data.PTT, size: 12, Color.Black);
-                    param.Alignment = Alignment.UpperRight;
+                    ScottPlot.Plottable.Text ptt = this.plot.AddText($"PTT ({this.model.Data.PTT:0.0}kPa)", this.model.MaximalTime, this.model.Data.PTT, size: 12, Color.Black);
+                    ptt.Alignment = Alignment.UpperRight;
                 }
 
                 this.plot.Legend(true, Alignment.UpperLeft);

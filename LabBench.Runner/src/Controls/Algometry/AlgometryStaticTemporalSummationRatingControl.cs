@@ -74,8 +74,8 @@ namespace LabBench.Runner.Controls.Algometry
                 if (model.Data.PTT > 0)
                 {
                     plot.AddVerticalLine(model.Data.PTT, System.Drawing.Color.Red, 1.0F, LineStyle.Dash); 
-                    var pdt = plot.AddText($"PTT ({model.Data.PTT:0.0}s)", model.Data.PTT, 0.0, 12.0F, System.Drawing.Color.Black);
-                    pdt.Alignment = Alignment.LowerRight;
+                    var ptt = plot.AddText($"PTT ({model.Data.PTT:0.0}s)", model.Data.PTT, 0.0, 12.0F, System.Drawing.Color.Black);
+                    ptt.Alignment = Alignment.LowerRight;
                 }
 
                 plot.Legend(location: Alignment.UpperLeft);

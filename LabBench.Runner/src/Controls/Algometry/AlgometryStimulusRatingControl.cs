@@ -75,8 +75,8 @@ namespace LabBench.Runner.Controls.Algometry
                     plot.AddHorizontalLine(model.Data.PTT, System.Drawing.Color.Red, 1.0F, LineStyle.Dash);
                     // The PTT label is anchored at the right end of the time axis and hangs below
                     // its line. The PDT label sits above its line at the left edge.
-                    var pdt = plot.AddText($"PTT ({model.Data.PTT:0.0}kPa)", model.MaximalTime, model.Data.PTT, 12.0F, System.Drawing.Color.Black);
-                    pdt.Alignment = Alignment.UpperRight;
+                    var ptt = plot.AddText($"PTT ({model.Data.PTT:0.0}kPa)", model.MaximalTime, model.Data.PTT, 12.0F, System.Drawing.Color.Black);
+                    ptt.Alignment = Alignment.UpperRight;
                 }
 
                 plot.Legend(location: Alignment.UpperLeft);

@@ -84,8 +84,8 @@ namespace LabBench.Runner.Controls.Algometry
                     forcePlot.AddHorizontalLine(model.Data.PTT, System.Drawing.Color.Red, 1.0F, LineStyle.Dash);
                     // Anchored at MaximalTime with UpperRight, so the text ends at the right edge,
                     // just below the PTT line.
-                    var pdt = forcePlot.AddText($"PTT ({model.Data.PTT:0.0}kPa)", model.MaximalTime, model.Data.PTT, 12.0F, System.Drawing.Color.Black);
-                    pdt.Alignment = Alignment.UpperRight;
+                    var ptt = forcePlot.AddText($"PTT ({model.Data.PTT:0.0}kPa)", model.MaximalTime, model.Data.PTT, 12.0F, System.Drawing.Color.Black);
+                    ptt.Alignment = Alignment.UpperRight;
                 }
 
                 forcePlot.Legend(location: Alignment.UpperLeft);
