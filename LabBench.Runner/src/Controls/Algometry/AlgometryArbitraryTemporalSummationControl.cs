@@ -76,9 +76,9 @@ namespace LabBench.Runner.Controls.Algometry
                         {
                             // The label sits at half the stimulus height: a 3.5 rating at 40 kPa
                             // prints "3.50cm" at y = 20.
-                            var param = this.forcePlot.AddText($"{response:0.00cm}", this.model.Data.ResponseLocation[i], this.model.Data.Stimulus[i] / 2.0, 12,
+                            var label = this.forcePlot.AddText($"{response:0.00cm}", this.model.Data.ResponseLocation[i], this.model.Data.Stimulus[i] / 2.0, 12,
                                 Color.Black);
-                            param.Alignment = Alignment.MiddleLeft;
+                            label.Alignment = Alignment.MiddleLeft;
                         }
                     }
                 }

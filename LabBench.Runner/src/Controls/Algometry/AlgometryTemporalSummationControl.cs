@@ -91,7 +91,7 @@ namespace LabBench.Runner.Controls.Algometry
                     }
                 }
 
-                // VAS
+                // Ratings
 
 
                 if (model.Data.Responses != null)
@@ -106,8 +106,8 @@ namespace LabBench.Runner.Controls.Algometry
                             // Label i sits at time Period*i and at half the Stimulus pressure. For
                             // example, Period 2, i 3 and Stimulus 40 give (6, 20). The "cm" in the
                             // format is literal, so 3.456 prints as "3.46cm".
-                            var stimulation = forcePlot.AddText($"{response:0.00cm}", model.Data.Period * i, model.Data.Stimulus / 2.0, 12.0F, System.Drawing.Color.Black);
-                            stimulation.Alignment = Alignment.MiddleLeft;
+                            var label = forcePlot.AddText($"{response:0.00cm}", model.Data.Period * i, model.Data.Stimulus / 2.0, 12.0F, System.Drawing.Color.Black);
+                            label.Alignment = Alignment.MiddleLeft;
                         }
                     }
                 }
