@@ -18,12 +18,12 @@ namespace LabBench.Runner
         /// The entry goes to the on-screen log first, then to the extra listener; a null target is
         /// skipped.
         /// </summary>
-        public void Add(DateTime time, LogLevel level, string str)
+        public void Add(DateTime time, LogLevel level, string message)
         {
-            if (this.Owner != null) this.Owner.Add(time,level, str);
+            if (this.Owner != null) this.Owner.Add(time,level, message);
             if (monitor != null)
             {
-                monitor.Add(time,level, str);
+                monitor.Add(time,level, message);
             }
         }
 
