@@ -128,7 +128,7 @@ namespace LabBench.Runner.Startup
       }
     }
 
-    private void MainForm_FormClosing(object sender, FormClosingEventArgs e)
+    private void BarcodeScannerDialog_FormClosing(object sender, FormClosingEventArgs e)
     {
       CloseCamera();
     }
@@ -187,7 +187,7 @@ namespace LabBench.Runner.Startup
       this.ShowInTaskbar = false;
       this.StartPosition = FormStartPosition.CenterParent;
       this.Text = "BarcodeScannerDialog";
-      this.FormClosing += new FormClosingEventHandler(this.MainForm_FormClosing);
+      this.FormClosing += new FormClosingEventHandler(this.BarcodeScannerDialog_FormClosing);
       this.ResumeLayout(false);
     }
   }
