@@ -122,26 +122,26 @@ namespace LabBench.Core.Tests.Algometry.ConditionedPain
       maximalTime = MaximalPressure / DeltaPressure;
 
       result = Session.Initialize(this) as AlgometryConditionedPainResult;
-      bool flag = false;
+      bool started = false;
       try
       {
-        IPressureChannel pressureChannel1 = PrimaryChannel == 1 ? Algometer.Channels[0] : Algometer.Channels[1];
-        IPressureChannel pressureChannel2 = PrimaryChannel == 1 ? Algometer.Channels[1] : Algometer.Channels[0];
-        pressureChannel1.SetStimulus(1, CreateRamp());
-        pressureChannel2.SetStimulus(1, CreateConditioning());
+        IPressureChannel primary = PrimaryChannel == 1 ? Algometer.Channels[0] : Algometer.Channels[1];
+        IPressureChannel secondary = PrimaryChannel == 1 ? Algometer.Channels[1] : Algometer.Channels[0];
+        primary.SetStimulus(1, CreateRamp());
+        secondary.SetStimulus(1, CreateConditioning());
 
         Algometer.Ping = true;
         Algometer.StartStimulation(StopMode, false);
         // Updates are ignored until a NONE update arrives, so a stop condition left over from a
         // previous run does not end this one.
         initializing = true;
-        flag = true;
+        started = true;
       }
       catch (Exception ex)
       {
         Log.Error(ex.Message);
       }
-      return flag;
+      return started;
     }
 
     protected void OnStatusUpdated(IAlgometerStatus status)

@@ -96,21 +96,21 @@ namespace LabBench.Core.Tests.Algometry.StaticTemporalSummationRating
       // Evaluated once at start so that the program sent to both cuffs uses the same pressure.
       StimulationPressure = StimulationPressureScript.Execute("StimulationPressure");
       result = Session.Initialize(this) as AlgometryStaticTemporalSummationRatingResult;
-      bool flag = false;
+      bool started = false;
       try
       {
         // Channel 1 selects the first hardware channel; any other value selects the second.
-        IPressureChannel pressureChannel1 = PrimaryChannel == 1 ? Algometer.Channels[0] : Algometer.Channels[1];
-        IPressureChannel pressureChannel2 = PrimaryChannel == 1 ? Algometer.Channels[1] : Algometer.Channels[0];
-        pressureChannel1.SetStimulus(1, CreateProgram());
+        IPressureChannel primary = PrimaryChannel == 1 ? Algometer.Channels[0] : Algometer.Channels[1];
+        IPressureChannel secondary = PrimaryChannel == 1 ? Algometer.Channels[1] : Algometer.Channels[0];
+        primary.SetStimulus(1, CreateProgram());
         if (SecondCuff)
         {
-          pressureChannel2.SetStimulus(1, CreateProgram());
+          secondary.SetStimulus(1, CreateProgram());
         }
         else
         {
           // An empty program is still sent so the unused cuff has no stimulus defined.
-          pressureChannel2.SetStimulus(1, new List<Instruction>());
+          secondary.SetStimulus(1, new List<Instruction>());
         }
 
         Algometer.Ping = true;
@@ -123,13 +123,13 @@ namespace LabBench.Core.Tests.Algometry.StaticTemporalSummationRating
         // Set after stimulation starts so that updates still carrying the previous run's stop
         // condition are ignored until a NONE update arrives.
         initializing = true;
-        flag = true;
+        started = true;
       }
       catch (Exception ex)
       {
         Log.Error(ex.Message);
       }
-      return flag;
+      return started;
     }
     private double GetForce(IList<double> f)
     {
