@@ -146,7 +146,7 @@ namespace LabBench.Core.Tests.Algometry.StaticTemporalSummationRating
             // Only the first press is kept as PDT, because NaN is replaced once; the update
             // counter at 50 Hz gives seconds, for example 150 updates gives 7.5 s.
             if (status.StopPressed && double.IsNaN(result.PDT)) {
-              result.PDT = ((double)status.UpdateCounter / 20.0);
+              result.PDT = status.UpdateCounter / 20.0;
             }
           }
           if (status.StopCondition == AlgometerStopCondition.NONE)
@@ -169,15 +169,15 @@ namespace LabBench.Core.Tests.Algometry.StaticTemporalSummationRating
           switch (Measurement)
           {
             case PainThresholdMeasurement.PDT:
-              result.PDT = ((double)status.UpdateCounter / 20.0);
+              result.PDT = status.UpdateCounter / 20.0;
               break;
             case PainThresholdMeasurement.PTT:
-              result.PTT = ((double)status.UpdateCounter / 20.0);
+              result.PTT = status.UpdateCounter / 20.0;
               break;
             // Under BOTH the stopping press is the tolerance press, because the detection press
             // was taken earlier.
             case PainThresholdMeasurement.BOTH:
-              result.PTT = ((double)status.UpdateCounter / 20.0);
+              result.PTT = status.UpdateCounter / 20.0;
               break;
           }
           result.Responder = true;
