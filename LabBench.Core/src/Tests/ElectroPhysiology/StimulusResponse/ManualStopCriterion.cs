@@ -58,7 +58,7 @@ namespace LabBench.Core.Tests.ElectroPhysiology.StimulusResponse
         public override bool Evaluate(List<double> stimuli, List<double> responses)
         {
             // Any latched press counts; the reset consumes it so one press ends one series.
-            if(button.LatchedActive != 0)
+            if(button.LatchedActive != ButtonID.BUTTON_NONE)
             {
                 button.Reset();
                 return true;

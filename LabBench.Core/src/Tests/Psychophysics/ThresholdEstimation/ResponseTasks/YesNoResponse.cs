@@ -122,8 +122,8 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.ResponseTasks
         }
 
         /// <summary>
-        /// Any nonzero latched value counts as perceived.
+        /// Any latched button other than BUTTON_NONE counts as perceived.
         /// </summary>
-        private bool IsPerceived() => (int)button.LatchedActive != 0;
+        private bool IsPerceived() => button.LatchedActive != ButtonID.BUTTON_NONE;
     }
 }
