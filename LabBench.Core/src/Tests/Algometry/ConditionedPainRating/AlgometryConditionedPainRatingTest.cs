@@ -132,12 +132,11 @@ namespace LabBench.Core.Tests.Algometry.ConditionedPainRating
         /// </summary>
         private List<Instruction> CreateConditioning()
         {
-            var result = new List<Instruction>
+            return new List<Instruction>
             {
                 Instruction.Increment(DeltaCondPressure, _conditioningPressure/DeltaCondPressure),
                 Instruction.Step(_conditioningPressure, MaximalPressure / DeltaPressure)
             };
-            return result;
         }
 
         /// <summary>
@@ -147,13 +146,11 @@ namespace LabBench.Core.Tests.Algometry.ConditionedPainRating
         /// </summary>
         private List<Instruction> CreateRamp()
         {
-            var result = new List<Instruction>
+            return new List<Instruction>
             {
                 Instruction.Step<double>(0, _conditioningPressure/DeltaCondPressure),
                 Instruction.Increment(DeltaPressure, MaximalPressure/DeltaPressure),
              };
-
-            return result;
         }
 
         protected override bool DoStart()

@@ -42,14 +42,12 @@ namespace LabBench.Core.Tests.Meta.Survey
                 }
             }
 
-            SurveyResult newResult = new SurveyResult()
+            return new SurveyResult()
             {
                 ID = test.ID,
                 CompletedValue = false,
                 FailedValue = false
             };
-
-            return newResult;
         }
 
         [XmlElement("boolean", typeof(BooleanAnswer))]

@@ -134,7 +134,6 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
 
         public DataObject GetData()
         {
-            var id = ID;
             List<DataObject> retValue = new List<DataObject>();
 
             retValue.Add( new DataString( "ID", ID ) );
@@ -163,7 +162,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
             retValue.Add( new DataNumber( "Imax", Imax ) );
             retValue.Add( new DataBoolean( "failed", Failed ) );
 
-            return new DataStruct( id, retValue );
+            return new DataStruct( ID, retValue );
         }
 
         [XmlRoot( "point" )]
