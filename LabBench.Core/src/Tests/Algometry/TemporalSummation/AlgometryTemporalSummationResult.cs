@@ -48,16 +48,16 @@ namespace LabBench.Core.Tests.Algometry.TemporalSummation
                 // This is the number of samples per stimulus period. For example, TimeOn 1 and
                 // TimeOff 1 at DeltaTime 0.05 give 40 samples, so ratings are read at indices 39,
                 // 79 and so on.
-                int series = (int)Math.Round(Period / DeltaTime);
+                int samplesPerPeriod = (int)Math.Round(Period / DeltaTime);
 
                 for (int i = 0; i < NumberOfStimuli; i++)
                 {
-                    int index = (i + 1) * series - 1;
+                    int index = (i + 1) * samplesPerPeriod - 1;
                     // Stimuli whose period ends beyond the recorded data are left out, so a
                     // shortened recording yields fewer responses.
                     if (index < DataPoints.Count)
                     {
-                        res.Add(DataPoints[(i+1)*series-1].VAS);
+                        res.Add(DataPoints[(i+1)*samplesPerPeriod-1].VAS);
                     }
                 }
 
@@ -73,14 +73,14 @@ namespace LabBench.Core.Tests.Algometry.TemporalSummation
             {
                 List<double> res = new List<double>();
 
-                int series = (int) Math.Round(Period/DeltaTime);
+                int samplesPerPeriod = (int) Math.Round(Period/DeltaTime);
                 // The times are i * Period, the start of each period, though the rating comes from
                 // that period's last sample. There is one entry per response returned above.
                 double time = 0;
 
                 for (int i = 0; i < NumberOfStimuli; i++)
                 {
-                    int index = (i + 1)*series - 1;
+                    int index = (i + 1)*samplesPerPeriod - 1;
                     if (index < DataPoints.Count)
                     {
                         res.Add(time);
