@@ -108,8 +108,8 @@ namespace LabBench.Core.Tests.ElectroPhysiology.RegionOfInterest
             var result = new List<DataObject>();
             if (Sweeps.Count > 0)
             {
-                int Mchan = Sweeps[0].Channels.Count;
-                for (int i = 0; i < Mchan; i++)
+                int channelCount = Sweeps[0].Channels.Count;
+                for (int i = 0; i < channelCount; i++)
                 {
                     //create matrix of single channel from all sweeps
                     var mat = LabBench.Core.Data.DataMatrix.Create(Sweeps.Select(sweep => sweep.Channels[i]).ToList());

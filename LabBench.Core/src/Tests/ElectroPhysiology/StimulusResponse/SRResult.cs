@@ -116,8 +116,8 @@ namespace LabBench.Core.Tests.ElectroPhysiology.StimulusResponse
             {
                 // Uses the first sweep's channel count for every sweep, so all sweeps must have
                 // the same number of channels.
-                int rows = Sweeps[0].Channels.Count;
-                for (int i = 0; i < rows; ++i)
+                int channelCount = Sweeps[0].Channels.Count;
+                for (int i = 0; i < channelCount; ++i)
                 {
                     // Builds one matrix per channel with one entry per sweep, named chan0, chan1
                     // and so on.

@@ -72,9 +72,9 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
                 if ( sampler != null )
                 {
                     var channels = sampler.Channels;
-                    foreach ( var  channelPtr in channels )
+                    foreach ( var  inputChannel in channels )
                     {
-                        retValue.InputChannels.Add( new StringValue( ) { Value = channelPtr.Name } );
+                        retValue.InputChannels.Add( new StringValue( ) { Value = inputChannel.Name } );
                     }
                 }
             }
