@@ -210,21 +210,21 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
         /// A channel is initialized lazily on its first run, so Imax scripts can use results of
         /// channels that finished earlier.
         /// </summary>
-        public ResponseState Run(StimulusChannel channel, double time, object C)
+        public ResponseState Run(StimulusChannel channel, double time, object currentResults)
         {
             if (!channel.IsInitialized )
             {
               
                 ThresholdEstimate estimate = Result.GetEstimate(channel.ID);
-                channel.Initialize(C);
+                channel.Initialize(currentResults);
                 estimate.Function = channel.Algorithm.Estimate;
                 estimate.Imax = channel.Imax;
             }
 
-            return DoRun(channel, time, C);
+            return DoRun(channel, time, currentResults);
         }
 
-        protected abstract ResponseState DoRun(StimulusChannel channel, double time, object C);
+        protected abstract ResponseState DoRun(StimulusChannel channel, double time, object currentResults);
 
         /// <summary>
         /// An empty sweep is returned when sampling is off or no sweep arrived, so callers always
@@ -253,7 +253,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
             return sweep;
         }
 
-        protected void Stimulate(StimulusChannel channel, object C)
+        protected void Stimulate(StimulusChannel channel, object currentResults)
         {
             if (channel == null)
                 throw new ArgumentNullException("channel");

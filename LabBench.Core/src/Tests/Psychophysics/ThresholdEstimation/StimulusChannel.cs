@@ -87,7 +87,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
         /// <summary>
         /// Imax must be evaluated before the algorithm so the returned Intensity is already scaled.
         /// </summary>
-        public double Initialize( object C )
+        public double Initialize( object currentResults )
         {
             if (Algorithm == null)
                 throw new ArgumentException("Stimulus channel [ " + ID + " ] does not contain an algorithm");

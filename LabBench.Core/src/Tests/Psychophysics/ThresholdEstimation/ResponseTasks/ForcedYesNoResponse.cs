@@ -101,7 +101,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.ResponseTasks
         /// Two-phase state machine: RUNNING stimulates and moves to FINISHED; FINISHED waits for a
         /// touch, records it and goes back to RUNNING.
         /// </summary>
-        protected override ResponseState DoRun(StimulusChannel channel, double time, object C)
+        protected override ResponseState DoRun(StimulusChannel channel, double time, object currentResults)
         {
             if (channel == null)
                 throw new ArgumentNullException("channel");
@@ -116,7 +116,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.ResponseTasks
                         // Clears earlier touches so that only touches after this stimulus count.
                         display.ResetClick();
 
-                        Stimulate(channel, C);
+                        Stimulate(channel, currentResults);
                         // Time is shifted by one to mark the pending point just after the current
                         // time.
                         estimate.TestPoint = new LabBench.Core.Data.Point(time + 1, channel.Intensity, PointStatus.UNKNOWN);

@@ -69,7 +69,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.ResponseTasks
         /// RUNNING stimulates and moves to FINISHED; unlike the touch task, FINISHED records at
         /// once without waiting for input.
         /// </summary>
-        protected override ResponseState DoRun(StimulusChannel channel, double time, object C)
+        protected override ResponseState DoRun(StimulusChannel channel, double time, object currentResults)
         {
             if (channel == null)
                 throw new ArgumentNullException("channel");
@@ -85,7 +85,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation.ResponseTasks
                         // earlier press does not count.
                         button.Reset();
 
-                        Stimulate(channel, C);
+                        Stimulate(channel, currentResults);
                         estimate.TestPoint = new Point(time + 1, channel.Intensity, PointStatus.UNKNOWN);
 
                         State = ResponseState.FINISHED;
