@@ -45,7 +45,7 @@ namespace LabBench.Core.Tests.Meta.Survey
 
         public abstract void DoValidate(ValidationResultCollection result, SurveyTest test);
 
-        public abstract void DoActivate(object C);
+        public abstract void DoActivate(object result);
 
         private bool _completed;
 

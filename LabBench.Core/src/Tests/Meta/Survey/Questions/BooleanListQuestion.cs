@@ -65,7 +65,7 @@ namespace LabBench.Core.Tests.Meta.Survey.Questions
         /// Creates an all-unticked answer only when none exists yet, so a previous answer survives
         /// reactivation; leaving every item unticked is accepted, so it always counts as completed.
         /// </summary>
-        public override void DoActivate(object C)
+        public override void DoActivate(object result)
         {
             if (!Result.Exists(ID))
             {

@@ -52,7 +52,7 @@ namespace LabBench.Core.Tests.Meta.Survey.Questions
         /// <summary>
         /// Nothing to prepare; the question only completes once an answer is set.
         /// </summary>
-        public override void DoActivate(object C) 
+        public override void DoActivate(object result) 
         {
         }
     }

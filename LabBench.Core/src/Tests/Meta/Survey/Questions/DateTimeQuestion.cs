@@ -38,7 +38,7 @@ namespace LabBench.Core.Tests.Meta.Survey.Questions
             return DateTime.Now;
         }
 
-        public override void DoActivate(object C)
+        public override void DoActivate(object result)
         {
         }
 

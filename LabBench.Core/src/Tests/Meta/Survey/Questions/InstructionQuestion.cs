@@ -7,7 +7,7 @@ namespace LabBench.Core.Tests.Meta.Survey.Questions
         /// <summary>
         /// Showing an instruction counts as answering it, so the survey can go on right away.
         /// </summary>
-        public override void DoActivate(object C) 
+        public override void DoActivate(object result) 
         {
             SetAnswer(true);
         }

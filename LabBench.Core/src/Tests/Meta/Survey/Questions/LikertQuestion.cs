@@ -40,7 +40,7 @@ namespace LabBench.Core.Tests.Meta.Survey.Questions
             Log.Debug(String.Format("QUESTION [ {0} ] = {1}", ID, answer));
         }
 
-        public override void DoActivate(object C) 
+        public override void DoActivate(object result) 
         {
         }
 

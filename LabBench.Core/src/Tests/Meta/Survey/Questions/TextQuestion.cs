@@ -47,7 +47,7 @@ namespace LabBench.Core.Tests.Meta.Survey.Questions
             Log.Debug("QUESTION [ " + ID + " ] = " + answer);
         }
 
-        public override void DoActivate(object C) 
+        public override void DoActivate(object result) 
         {
         }
 	}
