@@ -182,17 +182,17 @@ namespace LabBench.Core.Tests.Algometry.ConditionedPain
     /// </summary>
     private bool IsValidStopCondition(IAlgometerStatus status)
     {
-      bool result = false;
+      bool valid = false;
       switch (StopMode)
       {
         case AlgometerStopCriterion.PAIN_DETECTION_THRESHOLD:
-          result = status.StopCondition == AlgometerStopCondition.PAIN_DETECTION_THRESHOLD || status.StopCondition == AlgometerStopCondition.IDENTICAL_PRESSURE;
+          valid = status.StopCondition == AlgometerStopCondition.PAIN_DETECTION_THRESHOLD || status.StopCondition == AlgometerStopCondition.IDENTICAL_PRESSURE;
           break;
         case AlgometerStopCriterion.MECHANICAL_PAIN_THRESHOLD:
-          result = status.StopCondition == AlgometerStopCondition.MECHANICAL_PAIN_THRESHOLD || status.StopCondition == AlgometerStopCondition.IDENTICAL_PRESSURE;
+          valid = status.StopCondition == AlgometerStopCondition.MECHANICAL_PAIN_THRESHOLD || status.StopCondition == AlgometerStopCondition.IDENTICAL_PRESSURE;
           break;
       }
-      return result;
+      return valid;
     }
 
     protected override void DoRun()
