@@ -27,7 +27,7 @@ namespace LabBench.Core.Scripting
 		
 		//Value
 		[DebuggerBrowsable(DebuggerBrowsableState.Never)]
-		private T co = default(T);
+		private T _value = default(T);
 
 		private CompiledCode code;
 		
@@ -44,11 +44,11 @@ namespace LabBench.Core.Scripting
 		public T Value {
 			get
 			{
-				return co;
+				return _value;
 			}
 			private set
 			{
-				co = value;
+				_value = value;
 			}
 		}
 
