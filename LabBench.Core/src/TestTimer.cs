@@ -45,9 +45,9 @@ namespace LabBench.Core
 		    if (globalTestTime > 0.9 * interval)
 				Log.Status("Warning: test run time [ {0:0.0}ms ] is {1:0.00}% of the test interval [ {2:0.0}ms ]",
                     globalTestTime,
-				           100.0 * (double)globalTestTime / interval, interval); 
+				           100.0 * globalTestTime / interval, interval); 
             
-            times.Add((double)globalTestTime);
+            times.Add(globalTestTime);
 		}
 
 		/// <summary>

@@ -85,27 +85,27 @@ namespace LabBench.Core.Scripting
 			rg = new Regex(regex);
 
 			// Built in functions - some new, some convenience for math classes
-			functions.Add("exp", new Func<double, double>(x => (double)Math.Exp(x)));
+			functions.Add("exp", new Func<double, double>(x => Math.Exp(x)));
 			// Math.Round rounds halves to the even neighbour, so round(2.5) gives 2 and round(3.5)
 			// gives 4.
-			functions.Add("round", new Func<double, double>(x => (double)Math.Round(x)));
-			functions.Add("log", new Func<double, double>(x => (double)Math.Log(x)));
-			functions.Add("log10", new Func<double, double>(x => (double)Math.Log10(x)));
-			functions.Add("sin", new Func<double, double>(x => (double)Math.Sin(x)));
-			functions.Add("sinh", new Func<double, double>(x => (double)Math.Sinh(x)));
-			functions.Add("asin", new Func<double, double>(x => (double)Math.Asin(x)));
-			functions.Add("cos", new Func<double, double>(x => (double)Math.Cos(x)));
-			functions.Add("cosh", new Func<double, double>(x => (double)Math.Cosh(x)));
-			functions.Add("acos", new Func<double, double>(x => (double)Math.Acos(x)));
-			functions.Add("tan", new Func<double, double>(x => (double)Math.Tan(x)));
-			functions.Add("tanh", new Func<double, double>(x => (double)Math.Tanh(x)));
-			functions.Add("abs", new Func<double, double>(x => (double)Math.Abs(x)));
-			functions.Add("sqrt", new Func<double, double>(x => (double)Math.Sqrt(x)));
+			functions.Add("round", new Func<double, double>(x => Math.Round(x)));
+			functions.Add("log", new Func<double, double>(x => Math.Log(x)));
+			functions.Add("log10", new Func<double, double>(x => Math.Log10(x)));
+			functions.Add("sin", new Func<double, double>(x => Math.Sin(x)));
+			functions.Add("sinh", new Func<double, double>(x => Math.Sinh(x)));
+			functions.Add("asin", new Func<double, double>(x => Math.Asin(x)));
+			functions.Add("cos", new Func<double, double>(x => Math.Cos(x)));
+			functions.Add("cosh", new Func<double, double>(x => Math.Cosh(x)));
+			functions.Add("acos", new Func<double, double>(x => Math.Acos(x)));
+			functions.Add("tan", new Func<double, double>(x => Math.Tan(x)));
+			functions.Add("tanh", new Func<double, double>(x => Math.Tanh(x)));
+			functions.Add("abs", new Func<double, double>(x => Math.Abs(x)));
+			functions.Add("sqrt", new Func<double, double>(x => Math.Sqrt(x)));
 			// The two-argument helpers take doubles only. Python ints passed to them are converted
 			// by the runtime.
-			functions.Add("max", new Func<double, double, double>((x, y) => (double)Math.Max(x, y)));
-			functions.Add("min", new Func<double, double, double>((x, y) => (double)Math.Min(x, y)));
-			functions.Add("pow", new Func<double, double, double>((x, y) => (double)Math.Pow(x, y)));
+			functions.Add("max", new Func<double, double, double>((x, y) => Math.Max(x, y)));
+			functions.Add("min", new Func<double, double, double>((x, y) => Math.Min(x, y)));
+			functions.Add("pow", new Func<double, double, double>((x, y) => Math.Pow(x, y)));
 		}
 
 		/// <summary>

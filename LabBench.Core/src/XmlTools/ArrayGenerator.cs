@@ -86,7 +86,7 @@ namespace LabBench.Core.XmlTools
 			double[] arr = new double[N];
 			// N must be at least 2: N of 1 divides by zero here and N of 0 fails at arr[0]. For
 			// example, 0 to 1 with N 5 steps by 0.25.
-			double Tstep = ((double)x1 - (double)x0) / (N - 1);
+			double Tstep = (x1 - x0) / (N - 1);
 			
 			arr[0] = x0;
 			for(int i=1; i<N; i++)
@@ -110,7 +110,7 @@ namespace LabBench.Core.XmlTools
 			double[] arr = new double[N];
 			// The growth ratio takes x0 to x1 in N-1 steps. For example, x0 0.1, x1 10 and N 3
 			// gives a ratio of 10, so 0.1, 1 and 10. The last point is set to x1 directly.
-			double x = Math.Log((double)x1/(double)x0)/(N - 1);
+			double x = Math.Log(x1/x0)/(N - 1);
 			double L = Math.Exp(x) - 1;
 			
 			arr[0] = x0;
