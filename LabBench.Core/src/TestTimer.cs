@@ -39,15 +39,15 @@ namespace LabBench.Core
 		public void Toc(double interval)
 		{
 			watch.Stop();
-		    var globalTestTime = watch.ElapsedMilliseconds;
+		    var runTime = watch.ElapsedMilliseconds;
 		    // Warns when a cycle uses more than 90% of its interval. For example, 46 ms against a
 		    // 50 ms interval is 92% and is logged.
-		    if (globalTestTime > 0.9 * interval)
+		    if (runTime > 0.9 * interval)
 				Log.Status("Warning: test run time [ {0:0.0}ms ] is {1:0.00}% of the test interval [ {2:0.0}ms ]",
-                    globalTestTime,
-				           100.0 * globalTestTime / interval, interval); 
+                    runTime,
+				           100.0 * runTime / interval, interval); 
             
-            times.Add(globalTestTime);
+            times.Add(runTime);
 		}
 
 		/// <summary>
