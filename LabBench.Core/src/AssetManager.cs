@@ -71,8 +71,7 @@ namespace LabBench.Core {
         internal string Retrieve(string protocolId) {
             if (this.Encoding == AssetEncoding.BINARY) {
                 var rawdata = LocalStorage.RetrieveProtocolDataAsset(protocolId, FileName);
-                var retValue = Convert.ToBase64String(rawdata);
-                return retValue;
+                return Convert.ToBase64String(rawdata);
             } else if (Encoding == AssetEncoding.TEXT) {
                 return LocalStorage.RetrieveProtocolStringAsset(protocolId, FileName);
             }

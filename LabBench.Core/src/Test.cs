@@ -164,8 +164,7 @@ namespace LabBench.Core
 					// the same as a missing link.
 					try
 					{
-						var id = _id.Evaluate();
-						return id;
+						return _id.Evaluate();
 					}
 					catch
 					{

@@ -156,8 +156,7 @@ namespace LabBench.Core.Actions
 				{
 					try
 					{
-						var r = _default.Evaluate();
-						return r;
+						return _default.Evaluate();
 					}
 					catch
 					{
