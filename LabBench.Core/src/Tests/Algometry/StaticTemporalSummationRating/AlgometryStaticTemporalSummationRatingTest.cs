@@ -20,7 +20,7 @@ namespace LabBench.Core.Tests.Algometry.StaticTemporalSummationRating
     [XmlIgnore]
     public override RateParameter UpdateRate
     {
-      // A fresh parameter is built on every read; 50 updates per second matches the /20.0
+      // A fresh parameter is built on every read; an update every 50 ms, 20 a second, matches the /20.0
       // seconds-per-update conversion used below.
       get => new DeterministicRateParameter()
       {
@@ -144,7 +144,7 @@ namespace LabBench.Core.Tests.Algometry.StaticTemporalSummationRating
         {
           if (Measurement == PainThresholdMeasurement.BOTH) {
             // Only the first press is kept as PDT, because NaN is replaced once; the update
-            // counter at 50 Hz gives seconds, for example 150 updates gives 7.5 s.
+            // counter at 20 Hz gives seconds, for example 150 updates gives 7.5 s.
             if (status.StopPressed && double.IsNaN(result.PDT)) {
               result.PDT = status.UpdateCounter / 20.0;
             }
