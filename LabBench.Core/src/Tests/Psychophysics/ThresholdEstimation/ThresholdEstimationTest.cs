@@ -279,7 +279,7 @@ namespace LabBench.Core.Tests.Psychophysics.ThresholdEstimation
         protected override bool DoAccept()
         {
             Response.Stop();
-            return true;;
+            return true;
         }
 
         protected override bool DoPause()
