@@ -36,7 +36,7 @@ namespace LabBench.Core {
         public string Description { get; set; }
 
         [XmlElement("subject-validator")]
-        public TextValidator SubjectionValidator { get; set; }
+        public TextValidator SubjectValidator { get; set; }
         [XmlElement("experimental-setup")]
         public ExperimentalSetup Setup { get; set; }
         [XmlIgnore]

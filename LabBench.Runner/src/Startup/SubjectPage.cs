@@ -49,7 +49,7 @@ namespace LabBench.Runner.Startup
         private void UpdateSession()
         {
             var id = subject.Text;
-            var validator = owner.Experiment?.SubjectionValidator;
+            var validator = owner.Experiment?.SubjectValidator;
 
             if (string.IsNullOrEmpty(id) || (validator != null && !validator.IsValid(id)))
             {
