@@ -32,32 +32,32 @@ namespace LabBench.Instruments.DAQmx.Actions
 
             lock (lockObject)
             {
-                using (var analogInListener = new global::NationalInstruments.DAQmx.Task("Analog Input"))
-                using (var analogOutEnvoy = new global::NationalInstruments.DAQmx.Task("Analog Output"))
+                using (var analogInTask = new global::NationalInstruments.DAQmx.Task("Analog Input"))
+                using (var analogOutTask = new global::NationalInstruments.DAQmx.Task("Analog Output"))
                 using (var analogTrigger = new global::NationalInstruments.DAQmx.Task("Trigger"))
                 {
-                    analogInListener.AIChannels.CreateVoltageChannel(parameters.GetAnalogInput(device), "",
+                    analogInTask.AIChannels.CreateVoltageChannel(parameters.GetAnalogInput(device), "",
                         AITerminalConfiguration.Rse, -10.0, 10.0, AIVoltageUnits.Volts);
 
                     // Finite acquisition of Samples per channel; at 10000 Hz the default 100
                     // samples cover 10 ms.
-                    analogInListener.Timing.ConfigureSampleClock("", parameters.SampleRate,
+                    analogInTask.Timing.ConfigureSampleClock("", parameters.SampleRate,
                         SampleClockActiveEdge.Rising, SampleQuantityMode.FiniteSamples, parameters.Samples);
 
                     Log.Debug("Analog input task [Channels: {0}, SampleRate: {1}, Samples: {2}]",
                         parameters.GetAnalogInput(device), parameters.SampleRate, parameters.Samples);
 
-                    analogOutEnvoy.AOChannels.CreateVoltageChannel(parameters.GetAnalogOutput(device), "",
+                    analogOutTask.AOChannels.CreateVoltageChannel(parameters.GetAnalogOutput(device), "",
                         -10.0, 10.0, AOVoltageUnits.Volts);
 
-                    analogOutEnvoy.Timing.ConfigureSampleClock("", parameters.UpdateRate,
+                    analogOutTask.Timing.ConfigureSampleClock("", parameters.UpdateRate,
                         SampleClockActiveEdge.Rising, SampleQuantityMode.FiniteSamples, parameters.WaveformLength);
 
                     // Analog output and the counter both follow this ai start edge, so input,
                     // stimulus and trigger pulse share one time origin.
                     string startTrigger = string.Format("/{0}/ai/StartTrigger", device);
 
-                    analogOutEnvoy.Triggers.StartTrigger.ConfigureDigitalEdgeTrigger(
+                    analogOutTask.Triggers.StartTrigger.ConfigureDigitalEdgeTrigger(
                         startTrigger,
                         DigitalEdgeStartTriggerEdge.Rising);
 
@@ -70,24 +70,24 @@ namespace LabBench.Instruments.DAQmx.Actions
                     // Verify catches configuration errors before the waveform is written or any
                     // task starts.
                     analogTrigger.Control(TaskAction.Verify);
-                    analogOutEnvoy.Control(TaskAction.Verify);
-                    analogInListener.Control(TaskAction.Verify);
+                    analogOutTask.Control(TaskAction.Verify);
+                    analogInTask.Control(TaskAction.Verify);
 
-                    var analogOutWriter = new AnalogMultiChannelWriter(analogOutEnvoy.Stream);
+                    var analogOutWriter = new AnalogMultiChannelWriter(analogOutTask.Stream);
                     analogOutWriter.WriteMultiSample(false, parameters.Waveform);
 
                     // Output and trigger are started before the input so both are armed when the
                     // ai start edge they wait on occurs.
-                    analogOutEnvoy.Start();
+                    analogOutTask.Start();
                     analogTrigger.Start();
-                    analogInListener.Start();
+                    analogInTask.Start();
 
                     // Input is waited on first since its samples are read after all tasks finish.
-                    analogInListener.WaitUntilDone();
-                    analogOutEnvoy.WaitUntilDone();
+                    analogInTask.WaitUntilDone();
+                    analogOutTask.WaitUntilDone();
                     analogTrigger.WaitUntilDone();
 
-                    var analogInReader = new AnalogMultiChannelReader(analogInListener.Stream);
+                    var analogInReader = new AnalogMultiChannelReader(analogInTask.Stream);
 
                     ExecutionTime = Toc() - ExecutionDelay;
 

@@ -30,17 +30,17 @@ namespace LabBench.Instruments.DAQmx.Actions
 
             lock (lockObject)
             {
-                using (var analogOutEnvoy = new global::NationalInstruments.DAQmx.Task("Analog Output"))
+                using (var analogOutTask = new global::NationalInstruments.DAQmx.Task("Analog Output"))
                 using (var analogTrigger = new global::NationalInstruments.DAQmx.Task("Trigger"))
                 {
                     Log.Debug("Analog output: {0}", parameters.GetAnalogOutput(device));
 
-                    analogOutEnvoy.AOChannels.CreateVoltageChannel(parameters.GetAnalogOutput(device), "",
+                    analogOutTask.AOChannels.CreateVoltageChannel(parameters.GetAnalogOutput(device), "",
                         -10.0, 10.0, AOVoltageUnits.Volts);
 
                     // Finite generation of exactly WaveformLength samples per channel, so the task
                     // ends when the waveform has been played once.
-                    analogOutEnvoy.Timing.ConfigureSampleClock("", parameters.UpdateRate,
+                    analogOutTask.Timing.ConfigureSampleClock("", parameters.UpdateRate,
                         SampleClockActiveEdge.Rising, SampleQuantityMode.FiniteSamples, parameters.WaveformLength);
 
                     analogTrigger.COChannels.CreatePulseChannelTime("/" + device + "/ctr0", "GenerateStimTrigger",
@@ -51,10 +51,10 @@ namespace LabBench.Instruments.DAQmx.Actions
                     analogTrigger.Triggers.StartTrigger.ConfigureDigitalEdgeTrigger("/" + device + "/ao/StartTrigger",
                         DigitalEdgeStartTriggerEdge.Rising);
 
-                    analogOutEnvoy.Control(TaskAction.Verify);
+                    analogOutTask.Control(TaskAction.Verify);
                     analogTrigger.Control(TaskAction.Verify);
 
-                    var analogOutWriter = new AnalogMultiChannelWriter(analogOutEnvoy.Stream);
+                    var analogOutWriter = new AnalogMultiChannelWriter(analogOutTask.Stream);
                     // Data is written before start without autostart, so the buffer is filled
                     // before any sample clock runs.
                     analogOutWriter.WriteMultiSample(false, parameters.Waveform);
@@ -62,9 +62,9 @@ namespace LabBench.Instruments.DAQmx.Actions
                     // Trigger is armed first; started after output, it could miss the ao start
                     // edge and never fire.
                     analogTrigger.Start();
-                    analogOutEnvoy.Start();
+                    analogOutTask.Start();
 
-                    analogOutEnvoy.WaitUntilDone();
+                    analogOutTask.WaitUntilDone();
                     analogTrigger.WaitUntilDone();
 
                     // ExecutionTime is taken before the completion handler so handler time goes
