@@ -47,8 +47,7 @@ namespace LabBench.Instruments.DAQmx
         {
             get
             {
-                double t = this.stimuli.Max(s => s.Tmax);
-                return t;
+                return this.stimuli.Max(s => s.Tmax);
             }
         }
         public int Samples
