@@ -5,7 +5,7 @@
 // - Analog output: starting a task generates the samples written to it; the device keeps, per ao
 //   channel, the last waveform generated and its update rate.
 // - Analog input: starting a task acquires. Channel aiK reads aoK of the same device, both started
-//   together (in 005 both follow the ai start trigger): sample i, at i / rate s, is the ao sample
+//   together (in Aquire both follow the ai start trigger): sample i, at i / rate s, is the ao sample
 //   being output then, the last one after the waveform ends, 0 V if aoK generated nothing.
 // - Counter output: pulse channels are checked and run. Digital input: a line reads what a test set
 //   with Device.SetLine("Dev1/port0/line0", high); lines are high (pulled up) until set.
