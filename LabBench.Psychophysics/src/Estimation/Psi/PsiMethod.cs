@@ -14,7 +14,7 @@ namespace LabBench.Psychophysics.Estimation.Psi
         private Dictionary<bool, Distribution>[] posterior;
         private Distribution pdf;
         private Lookup lut;
-		private int testIntensity = 0;
+		private int intensityIndex = 0;
 		private int iterations = 0;
 
 		[XmlElement(typeof(NullLimiter), ElementName = "null-limiter")]
@@ -77,14 +77,14 @@ namespace LabBench.Psychophysics.Estimation.Psi
 			// holds log10 slopes.
 			this.pdf = new Distribution(AlphaRange, BetaRange, this.Function);
 			CommonSetup();
-			return this.Intensity = this.IntensityRange[this.testIntensity];
+			return this.Intensity = this.IntensityRange[this.intensityIndex];
 		}
 
 		public override double Setup(Distribution pdf)
 		{
 			this.pdf = pdf;
 			CommonSetup();
-			return this.Intensity = this.IntensityRange[this.testIntensity];
+			return this.Intensity = this.IntensityRange[this.intensityIndex];
 		}
 
 		private void CommonSetup()
@@ -95,7 +95,7 @@ namespace LabBench.Psychophysics.Estimation.Psi
 			CalculatePosteriorProbability();
 			// The limiter needs the intensity grid before FindIntensity consults it.
 			this.Limiter.Intensities = this.IntensityRange;
-			this.testIntensity = FindIntensity(this.Entropy());
+			this.intensityIndex = FindIntensity(this.Entropy());
 			this.iterations = 0;
 		}
 
@@ -169,11 +169,11 @@ namespace LabBench.Psychophysics.Estimation.Psi
 			iterations++;
 			// The chosen branch's posterior becomes the new prior; the posteriors were precomputed
 			// for every index.
-			this.pdf = this.posterior[this.testIntensity][response];
+			this.pdf = this.posterior[this.intensityIndex][response];
 			CalculatePosteriorProbability();
-			this.testIntensity = FindIntensity(this.Entropy());
+			this.intensityIndex = FindIntensity(this.Entropy());
 			this.Completed = this.iterations >= this.NumberOfTrials;
-			this.Intensity = this.IntensityRange[this.testIntensity];
+			this.Intensity = this.IntensityRange[this.intensityIndex];
 			// The limiter sees the intensity only after the choice, so its widened limit affects
 			// the next trial.
 			return this.Limiter.Update(this.Intensity);
