@@ -28,10 +28,10 @@ namespace LabBench.Psychophysics.Estimation.Psi
 
 		public override double Update(double x)
 		{
-			double tmp = CalculateLimit(x);
+			double newLimit = CalculateLimit(x);
 			// The limit only ever grows.
-			if (tmp > this.Limit)
-				this.Limit = tmp;
+			if (newLimit > this.Limit)
+				this.Limit = newLimit;
 			return x;
 		}
 	}

@@ -250,8 +250,8 @@ namespace LabBench.Psychophysics.Estimation.UpDown
 			// Each reversal multiplies the factor by (1 - StepSizeReduction), but it stops
 			// shrinking once the factor would fall below MaxStepSizeReduction. Example: 0.5 and
 			// 0.25 give 1, then 0.5, then 0.25, then it stays at 0.25.
-			var tmp = (1.0d - this.StepSizeReduction) * this.stepSizeReduction;
-			this.stepSizeReduction = (tmp >= this.MaxStepSizeReduction) ? tmp : this.stepSizeReduction;
+			var reduced = (1.0d - this.StepSizeReduction) * this.stepSizeReduction;
+			this.stepSizeReduction = (reduced >= this.MaxStepSizeReduction) ? reduced : this.stepSizeReduction;
 		}
 
 		void AddResponse(bool response)
