@@ -279,9 +279,9 @@ namespace LabBench.Storage
         {
             XmlSerializer serializer = new XmlSerializer(typeof(T));
             // Overwrites any existing file.
-            using (var reader = new StreamWriter(filename))
+            using (var writer = new StreamWriter(filename))
             {
-                serializer.Serialize(reader, instance);
+                serializer.Serialize(writer, instance);
             }
         }
 
