@@ -103,10 +103,8 @@ namespace LabBench.Storage
             get
             {
                 var version = Assembly.GetAssembly(typeof(LocalStorage)).GetName().Version;
-                var result = string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}",
+                return string.Format(CultureInfo.CurrentCulture, "{0}.{1}.{2}",
                     version.Major, version.Minor, version.Build);
-
-                return result;
             }
         }
 

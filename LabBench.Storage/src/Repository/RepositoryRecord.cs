@@ -38,12 +38,11 @@ namespace LabBench.Storage.Repository
         public static RepositoryRecord Create(string location)
         {
             var repo = ProtocolRepository.Initialize(location);
-            var record = new RepositoryRecord()
+            return new RepositoryRecord()
             {
                 Location = location,
                 ID = repo.ID
             };
-            return record;
         }
 
         private ProtocolRepository Initialize()
