@@ -69,14 +69,14 @@ namespace LabBench.Storage.FileSystem
         {
             string[] lines = null;
 
-            var id = GetFilename(path, Record.Experiment.ID, Record.ID);
+            var filename = GetFilename(path, Record.Experiment.ID, Record.ID);
             try
             {
                 lock (lockObject)
                 {
-                    if (File.Exists(id))
+                    if (File.Exists(filename))
                     {
-                        lines = File.ReadAllLines(id);
+                        lines = File.ReadAllLines(filename);
                     }
                 }
             }
@@ -89,12 +89,12 @@ namespace LabBench.Storage.FileSystem
 
         public void Remove()
         {
-            var id = GetFilename(path, Record.Experiment.ID, Record.ID);
+            var filename = GetFilename(path, Record.Experiment.ID, Record.ID);
             lock (lockObject)
             {
-                if (File.Exists(id))
+                if (File.Exists(filename))
                 {
-                    File.Delete(id);
+                    File.Delete(filename);
                 }
             }
         }
