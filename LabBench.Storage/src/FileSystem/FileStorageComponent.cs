@@ -16,16 +16,15 @@ namespace LabBench.Storage.FileSystem
         /// </summary>
         public static T LoadXML<T>(string filename, bool create = true) where T : class, new()
         {
-            T result;
-            result = null;
+            T result = null;
             if (File.Exists(filename))
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(T));
                 using (StreamReader reader = new StreamReader(filename))
                 {
-                    using (XmlReader r = XmlReader.Create(reader))
+                    using (XmlReader xml = XmlReader.Create(reader))
                     {
-                        result = (T)serializer.Deserialize(r);
+                        result = (T)serializer.Deserialize(xml);
                         if (result == null)
                         {
                             if (create)
