@@ -34,16 +34,16 @@ namespace LabBench.Storage
             monitor = log;
         }
 
-        public void Add(DateTime time, LogLevel level, string str)
+        public void Add(DateTime time, LogLevel level, string message)
         {
             // Holding one lock over both the storage write and the monitor call keeps both sinks
             // in the same entry order across threads.
             lock (lockObject)
             {
-                var entry = new LogEntry(time, level, str);
+                var entry = new LogEntry(time, level, message);
                 storage.Add(entry);
 
-                monitor?.Add(time, level, str);
+                monitor?.Add(time, level, message);
             }
         }
     }
